@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace DrateTra.Formula {
     class Expression {
@@ -403,8 +404,10 @@ namespace DrateTra.Formula {
                 || function.Equals("cubegetfirst")
                 || function.Equals("childcount")
                 || function.Equals("childget")
-                || function.Equals("modlrlogfile")
-                || function.Equals("modlrcachecellscount")) {
+                || function.Equals("parentcount")
+                || function.Equals("parentget")
+                || function.Equals("elrobexlogfile")
+                || function.Equals("elrobexcachecellscount")) {
                 return true;
             }
             return false;
