@@ -4,7 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using Modlr.API.Responses.Cube.Cell;
+using Elrobex.API.Responses.Cube.Cell;
 using DrateTra.Utility;
 using DataGrid = System.Windows.Controls.DataGrid;
 
@@ -95,7 +95,7 @@ namespace DrateTra.Forms
                 if (!await _instance.LoginIfRequiredAsync(_owner, false))
                     throw new Exception("Not Authenticated");
 
-                var response = await Instance.ModlrApi.Model.CubeCellAuditAsync(_application, _cube, "", _elements, _lastResponse?.FileInfo, "collaborator.service");
+                var response = await Instance.ElrobexApi.Model.CubeCellAuditAsync(_application, _cube, "", _elements, _lastResponse?.FileInfo, "collaborator.service");
 
                 if (!response.Success)
                 {
@@ -107,7 +107,7 @@ namespace DrateTra.Forms
                 await Task.Run(async () => {
                     while (!auditTaskCancelSource.IsCancellationRequested)
                     {
-                        var auditReturn = await Instance.ModlrApi.Model.CubeCellAuditReturnAsync(jobId, false, "collaborator.service");
+                        var auditReturn = await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobId, false, "collaborator.service");
 
                         if (!auditReturn.Success)
                         {
@@ -145,7 +145,7 @@ namespace DrateTra.Forms
                 //Ignore cancellation requests, but cancel request.
                 if (!string.IsNullOrEmpty(jobId))
                 {
-                    var response = await Instance.ModlrApi.Model.CubeCellAuditReturnAsync(jobId, true, "collaborator.service").ConfigureAwait(false);
+                    var response = await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobId, true, "collaborator.service").ConfigureAwait(false);
                 }
             }
             catch (Exception ex)

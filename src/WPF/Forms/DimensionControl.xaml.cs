@@ -1,4 +1,5 @@
-using Modlr.API.v1.Responses.DimensionRoutes;
+using Elrobex.API.v1.Responses.DimensionRoutes;
+using Element = Elrobex.API.v1.Responses.DimensionRoutes.Element;
 using DrateTra.Utility;
 using System;
 using System.Collections.ObjectModel;
@@ -63,7 +64,7 @@ namespace DrateTra.Forms
                         aliasCombo.SelectionChanged -= AliasCombo_SelectionChanged;
                     });
 
-                    _dimension = await Modlr.API.v1.Requests.Models.DimensionRoutes.GetDimension(Instance.ModlrApi, _modelId, _dimensionId, true).ConfigureAwait(false);
+                    _dimension = await Elrobex.API.v1.Requests.Models.DimensionRoutes.GetDimension(Instance.ElrobexApi, _modelId, _dimensionId, true).ConfigureAwait(false);
 
                     DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => {
                         _aliasCollection.Clear();
@@ -83,7 +84,7 @@ namespace DrateTra.Forms
                 if (_dimension == null)
                     throw new Exception("Dimension could not be loaded");
 
-                _hierarchies = await Modlr.API.v1.Requests.Models.DimensionRoutes.GetHierarchies(Instance.ModlrApi, _modelId, _dimensionId).ConfigureAwait(false);
+                _hierarchies = await Elrobex.API.v1.Requests.Models.DimensionRoutes.GetHierarchies(Instance.ElrobexApi, _modelId, _dimensionId).ConfigureAwait(false);
                 _selectedHierarchy = _hierarchies.FirstOrDefault(x => x.Name.ToLower() == "default" || string.IsNullOrEmpty(x.Name))?.Id;
 
                 DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => {
@@ -162,7 +163,7 @@ namespace DrateTra.Forms
         private async Task LoadElements()
         {
             Alias alias = _aliasCollection.FirstOrDefault(x => x.Id == _selectedAlias);
-            Element[] dims = await Modlr.API.v1.Requests.Models.DimensionRoutes.GetElementsFlat(Instance.ModlrApi, _modelId, _dimensionId, _selectedHierarchy, alias == null ? null : string.IsNullOrEmpty(alias.Id) ? null : alias.Name);
+            Element[] dims = await Elrobex.API.v1.Requests.Models.DimensionRoutes.GetElementsFlat(Instance.ElrobexApi, _modelId, _dimensionId, _selectedHierarchy, alias == null ? null : string.IsNullOrEmpty(alias.Id) ? null : alias.Name);
 
             var tree = dims.Select(x => new DrateTra.Forms.Set_Editor.ElementTree.RawDataItem()
             {

@@ -1,7 +1,14 @@
-using Modlr.API.v1.Responses.DimensionRoutes;
+using Elrobex.API.v1.Responses.DimensionRoutes;
 
 namespace DrateTra.Task_Panes.WPF.Utilities
 {
+    /// <summary>
+    /// What an explorer tree item stands for (a workview or a dimension).
+    /// </summary>
+    public interface IMetadata
+    {
+    }
+
     public class WorkviewMetadata : IMetadata
     {
         public string WorkviewId { get; set; }
