@@ -20,7 +20,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
 using DrateTra.Workviews;
-using ELROBEXLib;
 using System.IdentityModel.Tokens.Jwt;
 using System.Security.Claims;
 

@@ -20,6 +20,7 @@ namespace DrateTra.Workviews
     using Elrobex.API.Tasks;
     using Elrobex.API.Responses.Model;
     using Title = Elrobex.API.Tasks.Workview.Title;
+    using Extensions = DrateTra.Utility.Extensions;
 
     public class Workview
 	{

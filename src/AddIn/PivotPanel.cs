@@ -19,6 +19,8 @@ using Elrobex.API;
 using Elrobex.API.Responses.Platform;
 using Elrobex.API.Responses.Workview;
 using Elrobex.API.Utility;
+using Utilities = DrateTra.Utility.Utilities;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace DrateTra
 {
@@ -143,6 +145,7 @@ namespace DrateTra
             if(settingsEvent.Index == 0)
             {
                 settingsEvent.Cancel = true;
+                return;
             }
             if (Utilities.CheckAndAlertEditMode()) return;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-namespace DrateTra
+namespace DrateTra.Utility
 {
     public  class Logging
     {

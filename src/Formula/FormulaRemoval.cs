@@ -1,10 +1,7 @@
 using DrateTra.Formula;
-using DrateTra.SaveLoad;
-using DrateTra.Workbook;
 using System;
 using System.Linq;
 using System.Text;
-using Utilities = DrateTra.SaveLoad.Utilities;
 
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -217,7 +214,7 @@ namespace DrateTra.Utility
                                 fstring = fstring.Substring(1);
                                 try
                                 {
-                                    Expression exp = new Expression(fstring);
+                                    Expression exp = new Expression(fstring, null);
                                     string NewFormula = GenerateNewFormula(app, address, exp, ref count);
 
                                     if (exp.IsELROBEXFunction())

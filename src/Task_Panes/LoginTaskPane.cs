@@ -1,6 +1,5 @@
 using AddinExpress.XL;
 using DrateTra.Properties;
-using DrateTra.SaveLoad;
 using DrateTra.Task_Panes.WPF;
 using DrateTra.Utility;
 using Newtonsoft.Json;

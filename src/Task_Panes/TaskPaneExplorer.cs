@@ -3,7 +3,6 @@ using System;
 using System.ComponentModel;
 using System.Windows.Forms;
 using DrateTra.Task_Panes.WPF;
-using DrateTra.SaveLoad;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace DrateTra.Task_Panes

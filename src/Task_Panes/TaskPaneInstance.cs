@@ -1,5 +1,4 @@
 using AddinExpress.XL;
-using DrateTra.SaveLoad;
 using DrateTra.Task_Panes.WPF;
 using System;
 using System.ComponentModel;

@@ -5,7 +5,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace DrateTra.Tests
 {
-    // Joins the program as stubs/ExcelHost does: the Excel stand-in with a workbook and the add-in module loaded into it.
+    // Joins the program as stubs/ExcelHost does: the Excel stand-in with a workbook, the worksheet-function module and the add-in module loaded into it.
     static class TestHost
     {
         public static Excel.ApplicationClass Excel { get; } = new Excel.ApplicationClass();
@@ -13,6 +13,7 @@ namespace DrateTra.Tests
         static TestHost()
         {
             Excel.Workbooks.Add();
+            new ELROBEXLib().AutoOpen(Excel);
             new AddinModule().OnConnection(Excel);
         }
 

@@ -1,7 +1,5 @@
 using FastColoredTextBoxNS;
-using ELROBEX.Types;
 using DrateTra.Utility;
-using DrateTra.UtilityJSON;
 using Elrobex.API.Tasks;
 using Newtonsoft.Json.Linq;
 using System;
@@ -60,7 +58,7 @@ namespace DrateTra
                         };
                         ElrobexRequest req = ElrobexRequest.Create(tasks);
 
-                        JObject response = await req.PostAndGetJsonObjectAsync("collaborator.service", Instance.ElrobexApi.Request).ConfigureAwait(false);
+                        response = await req.PostAndGetJsonObjectAsync("collaborator.service", Instance.ElrobexApi.Request).ConfigureAwait(false);
                         this.InvokeWhenRequired(delegate (FormFormulaTracer form)
                         {
                             form.Present(response);

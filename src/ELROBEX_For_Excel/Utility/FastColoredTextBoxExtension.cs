@@ -432,7 +432,7 @@ namespace DrateTra.Utility
         /// <summary>
         /// Converts a raw CSS color rgba(r,g,b,a) into an OLE color. Alpha is not preserved.
         /// </summary>
-        public static int CSSColorToOLE(string css)
+        public static int CSSColorToOLE(this string css)
         {
             // rgb(255, 255, 255)
             try

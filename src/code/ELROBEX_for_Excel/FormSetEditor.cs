@@ -439,6 +439,7 @@ namespace DrateTra
 					Logging.GetDefaultInstance().Error("Set Editor", "ReloadHierarchy", ex.Message);
 					Close();
 				});
+				return;
 			}
 			this.InvokeWhenRequired((form) =>
 			{

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Excel = Microsoft.Office.Interop.Excel;
 using Elrobex.API;
+using DrateTra.Utility;
 
 namespace DrateTra {
   [ComVisible(true)]
@@ -415,7 +416,7 @@ namespace DrateTra {
       }
 
       public static void ELROBEXRecalcSheet() {
-        Manager.Recalculate(true);
+        Manager.Recalculate(false);
       }
 
       public static string SelectionSet(string modelId, string appId, string workviewId, string dimensionName, string selection) {

@@ -4,7 +4,7 @@ namespace DrateTra.Task_Panes.WPF.Utilities
 {
     internal static class Utilities
     {
-        public static void InvokeOnDispatcher(this System.Windows.Controls.UserControl control, Action action)
+        public static void InvokeOnDispatcher(System.Windows.Controls.UserControl control, Action action)
         {
             control.Dispatcher.Invoke(action);
         }
