@@ -127,6 +127,16 @@ namespace DrateTra
 			return item;
 		}
 
+		internal JObject LoginTask()
+		{
+			JObject item = new JObject();
+			item.Add("task", "login");
+			item.Add("username", username);
+			item.Add("password", password);
+			item.Add("tfa", null);
+			return item;
+		}
+
 		internal JObject CubeValueTrace( string app, string cube, string elements)
 		{
 			JObject item = new JObject();

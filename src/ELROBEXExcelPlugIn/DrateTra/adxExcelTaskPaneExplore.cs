@@ -6,6 +6,7 @@ using AddinExpress.XL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DrateTra.Utility;
+using Excel = Microsoft.Office.Interop.Excel;
 
 namespace DrateTra
 {
@@ -173,16 +174,16 @@ namespace DrateTra
             }
             catch (Exception e)
             {
-                Logging.Shared().Ex("adxExcelTaskPaneExplore", "RefreshWorkview", "Getting Application", e);
+                Logging.GetDefaultInstance().LogException("adxExcelTaskPaneExplore", "RefreshWorkview", "Getting Application", e);
                 return;
             }
-            Logging.Shared().Debug("adxExcelTaskPaneExplore", "RefreshWorkview", "Displaying Workview: " + workviewName + " [" + workviewId + "]");
+            Logging.GetDefaultInstance().Debug("adxExcelTaskPaneExplore", "RefreshWorkview", "Displaying Workview: " + workviewName + " [" + workviewId + "]");
             JObject q = new JObject();
             JArray tasks = new JArray();
             tasks.Add(i.LoginTask());
             tasks.Add(i.WorkviewExecute(modelId, activityId, workviewId, titlesList));
             q.Add("tasks", tasks);
-            Logging.Shared().Debug("adxExcelTaskPaneExplore", "RefreshWorkview", "Running Workview Execute: " + workviewName + " [" + workviewId + "]");
+            Logging.GetDefaultInstance().Debug("adxExcelTaskPaneExplore", "RefreshWorkview", "Running Workview Execute: " + workviewName + " [" + workviewId + "]");
             JObject result = i.RequestBlocking(Manager.Service.collaborator, q);
             if (result != null)
             {
@@ -192,7 +193,7 @@ namespace DrateTra
                 switch (status)
                 {
                     case "1":
-                        Logging.Shared().Debug("adxExcelTaskPaneExplore", "RefreshWorkview", "Workview Executed Successfully: " + workviewName + " [" + workviewId + "]");
+                        Logging.GetDefaultInstance().Debug("adxExcelTaskPaneExplore", "RefreshWorkview", "Workview Executed Successfully: " + workviewName + " [" + workviewId + "]");
                         Excel.XlCalculation before = xlApp.Calculation;
                         if (before != Excel.XlCalculation.xlCalculationManual)
                         {
@@ -204,7 +205,7 @@ namespace DrateTra
                         }
                         catch (Exception e)
                         {
-                            Logging.Shared().Ex("adxExcelTaskPaneExplore", "RefreshWorkview", "CreateSlice Failed: " + workviewName + "[" + workviewId + "]", e);
+                            Logging.GetDefaultInstance().LogException("adxExcelTaskPaneExplore", "RefreshWorkview", "CreateSlice Failed: " + workviewName + "[" + workviewId + "]", e);
                         }
                         finally
                         {
@@ -216,14 +217,14 @@ namespace DrateTra
                         break;
                     case "0":
                     default:
-                        Logging.Shared().Error("adxExcelTaskPaneExplore", "RefreshWorkview", "Workview Execute Failed: " + task.ToString() + " - " + workviewName + "[" + workviewId + "]");
+                        Logging.GetDefaultInstance().Error("adxExcelTaskPaneExplore", "RefreshWorkview", "Workview Execute Failed: " + task.ToString() + " - " + workviewName + "[" + workviewId + "]");
                         MessageBox.Show("The workview failed to execute. Contact your administrator with the workview name for support.", "Workview Notice", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                         break;
                 }
             }
             else
             {
-                Logging.Shared().Error("adxExcelTaskPaneExplore", "RefreshWorkview", "Workview Execute Failed: No Response: " + workviewName + " [" + workviewId + "]");
+                Logging.GetDefaultInstance().Error("adxExcelTaskPaneExplore", "RefreshWorkview", "Workview Execute Failed: No Response: " + workviewName + " [" + workviewId + "]");
                 MessageBox.Show("There was an issue trying to retrieve this workview.", "Connection Issue", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
             }
         }
@@ -588,7 +589,7 @@ namespace DrateTra
                                         c.Interior.Color = (object)consolidation;
                                     }
                                 }
-                                c.NumberFormat = Manager.NumberFormatMap(format);
+                                c.NumberFormat = Manager.ConvertNumberFormat(format);
                             }
                             else if (valueType.Equals("string"))
                             {
@@ -636,9 +637,9 @@ namespace DrateTra
                                                 {
                                                     int xxr = (int)column["position"];
                                                     Element ele = new Element((string)elements[fyi]);
-                                                    if (ele.HasHierarchy())
+                                                    if (!string.IsNullOrEmpty(ele.Hierarchy))
                                                     {
-                                                        if (ele.GetHierarchy().Equals("Default"))
+                                                        if (ele.Hierarchy.Equals("Default"))
                                                         {
                                                             if (useR1C1)
                                                             {
@@ -646,7 +647,7 @@ namespace DrateTra
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += Manager.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                                cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
                                                             }
                                                         }
                                                         else
@@ -654,11 +655,11 @@ namespace DrateTra
                                                             // Needs to be deconstructed into parts for r1c1 peice
                                                             if (useR1C1)
                                                             {
-                                                                cubeGetter += "\"" + ele.GetHierarchy() + ele.GetSeparator() + "\"&R" + xxr + "C";
+                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&R" + xxr + "C";
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += "\"" + ele.GetHierarchy() + ele.GetSeparator() + "\"&" + Manager.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&" + Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
                                                             }
                                                         }
                                                     }
@@ -670,7 +671,7 @@ namespace DrateTra
                                                         }
                                                         else
                                                         {
-                                                            cubeGetter += Manager.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                            cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
                                                         }
                                                     }
                                                     found = true;
@@ -689,9 +690,9 @@ namespace DrateTra
                                                     {
                                                         int yyc = (int)rowObj["position"];
                                                         Element ele = new Element((string)elements[fyi]);
-                                                        if (ele.HasHierarchy())
+                                                        if (!string.IsNullOrEmpty(ele.Hierarchy))
                                                         {
-                                                            if (ele.GetHierarchy().Equals("Default"))
+                                                            if (ele.Hierarchy.Equals("Default"))
                                                             {
                                                                 if (useR1C1)
                                                                 {
@@ -699,7 +700,7 @@ namespace DrateTra
                                                                 }
                                                                 else
                                                                 {
-                                                                    cubeGetter += "$" + Manager.GetExcelColumnName(yyc) + firstRowY;
+                                                                    cubeGetter += "$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
                                                                 }
                                                             }
                                                             else
@@ -707,11 +708,11 @@ namespace DrateTra
                                                                 // Needs to be deconstructed into parts for r1c1 peice
                                                                 if (useR1C1)
                                                                 {
-                                                                    cubeGetter += "\"" + ele.GetHierarchy() + ele.GetSeparator() + "\"&RC" + (firstRowY - (firstRowY - yyc));
+                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&RC" + (firstRowY - (firstRowY - yyc));
                                                                 }
                                                                 else
                                                                 {
-                                                                    cubeGetter += "\"" + ele.GetHierarchy() + ele.GetSeparator() + "\"&$" + Manager.GetExcelColumnName(yyc) + firstRowY;
+                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
                                                                 }
                                                             }
                                                         }
@@ -723,7 +724,7 @@ namespace DrateTra
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += "$" + Manager.GetExcelColumnName(yyc) + firstRowY;
+                                                                cubeGetter += "$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
                                                             }
                                                         }
                                                         found = true;
@@ -815,10 +816,10 @@ namespace DrateTra
             treeView.Nodes.Clear();
             Instance instance = Manager.GetActiveInstance();
             if (instance == null) { return; }
-            if (!instance.isAuthenticated()) { return; }
-            string role = instance.GetRole();
+            if (!instance.IsAuthed) { return; }
+            UserRole role = instance.Role;
             JObject home = instance.GetHomeCollaborator();
-            if (role.Equals("MODELLER") || role.Equals("ANALYST"))
+            if (role == UserRole.Modeller || role == UserRole.Analyst)
             {
                 TreeNode tnModels = treeView.Nodes.Add("Models");
                 // 0 : Model
