@@ -82,11 +82,19 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>Evaluates a reference (returns the Range) or a call of a registered function (returns its value)
-        /// on the active sheet, relative to the Caller if there is one, else to the active cell.</summary>
+        /// on the active sheet, relative to the Caller if there is one, else to the active cell, which is then the Caller.</summary>
         public object Evaluate(object Name)
         {
-            var caller = (Caller ?? ActiveCell) as CellRange;
-            return Evaluator.Run(this, Convert.ToString(Name), activeBook?.activeSheet, caller?.r1 ?? 1, caller?.c1 ?? 1);
+            var previous = Caller;
+            var caller = (CellRange)(Caller = Caller ?? ActiveCell);
+            try
+            {
+                return Evaluator.Run(this, Convert.ToString(Name), activeBook?.activeSheet, caller?.r1 ?? 1, caller?.c1 ?? 1);
+            }
+            finally
+            {
+                Caller = previous;
+            }
         }
 
         public void Calculate()

@@ -1,3 +1,10 @@
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -5,16 +12,21 @@ using Excel = Microsoft.Office.Interop.Excel;
 
 namespace DrateTra.Tests
 {
-    // Joins the program as stubs/ExcelHost does: the Excel stand-in with a workbook, the worksheet-function module and the add-in module loaded into it.
+    // Joins the program as stubs/ExcelHost does: the Excel stand-in with a workbook, the worksheet-function module and the
+    // add-in module loaded into it.
     static class TestHost
     {
         public static Excel.ApplicationClass Excel { get; } = new Excel.ApplicationClass();
+
+        // The form that stands for the task pane a job runs from: calls from other threads are invoked on it.
+        public static Form Invoker { get; } = new Form();
 
         static TestHost()
         {
             Excel.Workbooks.Add();
             new ELROBEXLib().AutoOpen(Excel);
             new AddinModule().OnConnection(Excel);
+            Invoker.CreateControl();
         }
 
         // A new workbook, active, with its first sheet.
@@ -22,6 +34,43 @@ namespace DrateTra.Tests
         {
             var book = Excel.Workbooks.Add();
             return (Excel.Worksheet)book.Worksheets[1];
+        }
+
+        public static Excel.Range Cell(this Excel.Worksheet sheet, int row, int column) => (Excel.Range)sheet.Cells[row, column];
+
+        // A server stand-in and an instance logged in to its URL, made the active one and activated as Manager.LoginInstance does.
+        public static ElrobexServer.Server Connect(out Instance instance)
+        {
+            var server = ElrobexServer.Server.Start();
+            instance = NewInstance(server, (string)server.Data["user"]["password"]);
+            Assert.True(instance.LoginIfRequired());
+            typeof(Manager).GetField("_activeInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, instance);
+            Pump(instance.ActivateAsync(Invoker));
+            return server;
+        }
+
+        public static Instance NewInstance(ElrobexServer.Server server, string password) =>
+            new Instance(new JObject { { "url", server.Url }, { "name", "Local" } }, (string)server.Data["user"]["name"], password, server.Url);
+
+        // Runs the message loop, as Excel's UI thread does, until the task is done.
+        public static T Pump<T>(Task<T> task)
+        {
+            Pump((Task)task);
+            return task.Result;
+        }
+
+        public static void Pump(Task task) => PumpUntil(() => task.IsCompleted, () => task.GetAwaiter().GetResult());
+
+        public static void PumpUntil(Func<bool> done, Action then = null)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!done())
+            {
+                if (clock.Elapsed.TotalSeconds > 20) throw new TimeoutException();
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            then?.Invoke();
         }
     }
 }

@@ -1,0 +1,127 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using DrateTra.Utility;
+using DrateTra.Workviews;
+using ELROBEXControlLibrary;
+using Xunit;
+using Excel = Microsoft.Office.Interop.Excel;
+
+namespace DrateTra.Tests
+{
+    public class WorkviewTests
+    {
+        // Opens the stand-in's workview as the explorer does: create the sheet, execute, poll the job, write the response.
+        static Workview Open(Instance instance, Workview.OpenMode mode)
+        {
+            TestHost.Excel.Workbooks.Add();
+            var workview = TestHost.Pump(Workview.Create("mdl-finance", "wv-pl", "Profit by Month", "app-budget", "cube-pl", Guid.Empty, TestHost.Invoker, mode));
+            var jobId = TestHost.Pump(workview.ExecuteExAsync(instance.WorkviewService));
+            Elrobex.API.Responses.Workview.ExecuteReturn response;
+            do response = TestHost.Pump(Instance.ElrobexApi.Model.WorkviewExecuteReturnAsync(jobId, false, instance.WorkviewService));
+            while (response.Job.Status == "started");
+            workview.ProcessResponse(response);
+            return workview;
+        }
+
+        [Fact]
+        public void FormulasModeWritesIdsTitlesHeadersAndCubeGets()
+        {
+            using (TestHost.Connect(out var instance))
+            {
+                var sheet = Open(instance, Workview.OpenMode.Formulas).Worksheet;
+
+                Assert.Equal("Profit by Month", sheet.Name);
+                Assert.Equal(new object[] { "mdl-finance", "app-budget", "wv-pl" }, new[] { 2, 3, 4 }.Select(row => sheet.Cell(row, 2).Value));
+                Assert.Equal(true, sheet.Cell(2, 1).EntireRow.Hidden);
+                Assert.Equal("=SelectionSet(R2C2,R3C2,R4C2,\"Version\",\"Actual\")", sheet.Cell(7, 2).Formula);
+                Assert.Equal("Jan", sheet.Cell(10, 2).Value);
+                Assert.Equal("Revenue", sheet.Cell(11, 1).Value);
+                Assert.Equal("=CubeGet(\"Budget Planning\",\"Profit and Loss\",R7C2,R[0]C1,R10C[0])", sheet.Cell(11, 2).Formula);
+            }
+        }
+
+        [Fact]
+        public void ValuesModeWritesTheCubeValues()
+        {
+            using (TestHost.Connect(out var instance))
+            {
+                var sheet = Open(instance, Workview.OpenMode.Values).Worksheet;
+
+                Assert.Equal("Actual", sheet.Cell(7, 2).Formula);
+                Assert.Equal(1000.0, sheet.Cell(11, 2).Value);
+                Assert.Equal(1200.0, sheet.Cell(11, 3).Value);
+                Assert.Equal("Opening month", sheet.Cell(15, 2).Value);
+            }
+        }
+
+        [Fact]
+        public void LiveModeIsSavedInTheWorkbookAndThePivotPanelFollowsItsSheet()
+        {
+            using (TestHost.Connect(out var instance))
+            {
+                var workview = Open(instance, Workview.OpenMode.Live);
+                var settings = Manager.GetLiveWorksheet(workview.Worksheet);
+                Assert.Equal(workview.UniqueID.ToString(), settings.UniqueID);
+                Assert.Equal("Profit by Month", settings.Definition.Name);
+                Assert.Equal(new[] { "Actual", "Budget" }, settings.Definition.Titles["dim-version"].Elements.Select(e => e.Name));
+
+                var other = (Excel.Worksheet)workview.Worksheet.Application.ActiveWorkbook.Worksheets.Add();
+                workview.Worksheet.Activate();
+                var panel = Application.OpenForms.OfType<adxExcelTaskPivotPanel>().Single();
+                Assert.True(panel.Visible);
+                var listing = panel.Controls.OfType<SortableListing>().Single();
+                Assert.Equal(new[] { "Selectable Dimension", "Version", "On Rows", "Account", "On Columns", "Time", "Hidden Dimensions" },
+                    listing.Items.Select(item => item.getDisplayName()));
+                other.Activate();
+                Assert.False(panel.Visible);
+            }
+        }
+
+        [Fact]
+        public void TheSetEditorListsTheLibraryAndSet0AndSavesTheEditedListIntoTheDefinition()
+        {
+            using (TestHost.Connect(out var instance))
+            {
+                var settings = Manager.GetLiveWorksheet(Open(instance, Workview.OpenMode.Live).Worksheet);
+                var dimension = settings.Definition.Dimensions["dim-time"];
+                var saved = false;
+                using (var editor = new FormSetEditor())
+                {
+                    editor.OnShow += () => editor.Update(settings, "dim-time", "Time", "mdl-finance", dimension);
+                    editor.OnSave += () => saved = true;
+                    editor.Show();
+                    TestHost.PumpUntil(() => editor.Enabled);
+
+                    var library = (ToolStripMenuItem)editor.Controls.OfType<MenuStrip>().Single().Items["libraryToolStripMenuItem"];
+                    var groups = library.DropDownItems.Cast<ToolStripMenuItem>();
+                    Assert.True(groups.Single(group => group.Text == "Time Functions").Enabled);
+                    var listing = editor.Controls.Find("sortableListing", true).OfType<SortableListing>().Single();
+                    Assert.Equal("Set - [Default»Jan], [Default»Feb], [Default»Mar](x4)", listing.Items.Single().getDisplayName());
+
+                    groups.Single(group => group.Text == "Hierarchy Functions").DropDownItems.Cast<ToolStripItem>().Single(item => item.Text == "expand").PerformClick();
+                    ((Button)editor.Controls["buttonSave"]).PerformClick();
+                }
+                Assert.True(saved);
+                Assert.Equal(new[] { "set", "expand" }, dimension.Set[0].Instructions.Select(instruction => instruction.Action));
+            }
+        }
+
+        [Fact]
+        public void StripWorksheetReplacesElrobexCallsByValuesAndEndsTheLiveWorkview()
+        {
+            using (TestHost.Connect(out var instance))
+            {
+                var sheet = Open(instance, Workview.OpenMode.Live).Worksheet;
+                sheet.Cell(7, 3).Formula = "=\"Version \"&SelectionSet(R2C2,R3C2,R4C2,\"Version\",\"Budget\")";
+
+                FormulaRemoval.StripWorksheet(sheet, false);
+
+                Assert.Equal("Actual", sheet.Cell(7, 2).Formula);
+                Assert.Equal("=\"Version \"&\"Budget\"", sheet.Cell(7, 3).Formula);
+                Assert.DoesNotContain("CubeGet", (string)sheet.Cell(11, 2).Formula);
+                Assert.Null(Manager.GetLiveWorksheet(sheet));
+            }
+        }
+    }
+}
