@@ -139,7 +139,6 @@ namespace AddinExpress.MSO
     public class ADXXLLModule : Component
     {
         const int xlSheetNm = 0x4005;
-        const int ErrValue = -2146826273; // #VALUE!
 
         public static ADXXLLModule CurrentInstance { get; private set; }
         private Excel.ApplicationClass excel;
@@ -179,21 +178,13 @@ namespace AddinExpress.MSO
                 if (i >= args.Length) { values[i] = parameters[i].HasDefaultValue ? parameters[i].DefaultValue : null; continue; }
                 var arg = args[i] is Excel.Range range ? range.Value : args[i];
                 var type = parameters[i].ParameterType;
-                try
-                {
-                    if (type == typeof(string))
-                        values[i] = arg is bool b ? (b ? "TRUE" : "FALSE") : Convert.ToString(arg, CultureInfo.InvariantCulture) ?? "";
-                    else
-                        values[i] = Convert.ChangeType(arg ?? 0, type, CultureInfo.InvariantCulture);
-                }
-                catch (Exception) { return ErrValue; }
+                if (type == typeof(string))
+                    values[i] = arg is bool b ? (b ? "TRUE" : "FALSE") : Convert.ToString(arg, CultureInfo.InvariantCulture) ?? "";
+                else
+                    values[i] = Convert.ChangeType(arg ?? 0, type, CultureInfo.InvariantCulture);
             }
-            try
-            {
-                var result = method.Invoke(null, values);
-                return result is int n ? (double)n : result;
-            }
-            catch (Exception) { return ErrValue; }
+            // The Excel stand-in turns a throw into #VALUE! and a number into a double.
+            return method.Invoke(null, values);
         }
 
         public object CallWorksheetFunction(ADXExcelWorksheetFunction function, params object[] args)
