@@ -93,6 +93,7 @@ namespace DrateTra.Workviews
                 newView.ActivityName       = settings.ActivityName;
                 newView.CubeID             = settings.Definition.CubeID;
                 newView.Name               = settings.Definition.Name;
+                newView.MetaData           = settings.Metadata;
             }
 
             if (newView.Worksheet == null)
@@ -176,11 +177,12 @@ namespace DrateTra.Workviews
                 foreach (var title in response.Titles)
                 {
                     if (title.Value.Elements == null || title.Value.Elements.Count == 0) throw new Exception("Workview elements should not be empty.");
+                    var position           = response.Positioning.Titles.FirstOrDefault(p => p.ID == title.Key && !String.IsNullOrEmpty(p.Element));
                     newView.Titles.Add(new Title()
                     {
                         ID                 = title.Key,
                         Type               = "dimension",
-                        Element            = title.Value.Elements[0].Name
+                        Element            = (position != null) ? position.Element : ((title.Value.Default != null) ? title.Value.Default.Name : title.Value.Elements[0].Name)
                     });
                 }
 

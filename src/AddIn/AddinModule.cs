@@ -72,9 +72,10 @@ namespace DrateTra
             if (!isLive) pivotPanel?.Hide();
             var authenticated = Manager.IsAuthenticated();
             if (!authenticated) labelInstance.Caption = "Not connected";
-            foreach (var button in new[] { buttonInstances, buttonExplore, buttonLogout, buttonRefreshWorkbook, buttonRefreshSheet,
+            foreach (var button in new[] { buttonExplore, buttonLogout, buttonRefreshWorkbook, buttonRefreshSheet,
                 buttonSelect, buttonTrace, buttonCellHistory, buttonVariables })
                 button.Enabled = authenticated;
+            buttonInstances.Enabled = authenticated && !LoggedInViaInstance;
         }
 
         public void UpdateInterfaceForLive()

@@ -277,6 +277,8 @@ namespace DrateTra
                         settingsEvent.Value.Default = settingsEvent.Value.Elements.FirstOrDefault(x => x.Name == title.Element);
                         if(settingsEvent.Value.Default == null && settingsEvent.Value.Elements.Count > 0)
                             settingsEvent.Value.Default = settingsEvent.Value.Elements[0];
+                        if(string.IsNullOrEmpty(title.Element) && settingsEvent.Value.Default != null)
+                            title.Element = settingsEvent.Value.Default.Name;
                     }
                 }
             }

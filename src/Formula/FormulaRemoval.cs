@@ -43,10 +43,10 @@ namespace DrateTra.Utility
 
                         if (USEDrows > chunkSize)
                         {
-                            for (int chunkStart = USEDrowMin; chunkStart < USEDrows; chunkStart += chunkSize)
+                            for (int chunkStart = USEDrowMin; chunkStart < USEDrowMin + USEDrows; chunkStart += chunkSize)
                             {
                                 Excel.Range FirstCell = worksheet.Cells[chunkStart, USEDcolMin];
-                                Excel.Range EndCell = worksheet.Cells[Math.Min(chunkStart + chunkSize, worksheet.UsedRange.Rows.Count), USEDcolMin + USEDcols];
+                                Excel.Range EndCell = worksheet.Cells[Math.Min(chunkStart + chunkSize, USEDrowMin + USEDrows - 1), USEDcolMin + USEDcols];
                                 Excel.Range chunkRange = worksheet.Range[FirstCell, EndCell];
                                 count += StripRangeInner(worksheet.Application, chunkRange);
                             }
@@ -88,10 +88,10 @@ namespace DrateTra.Utility
 
                     if (USEDrows > chunkSize)
                     {
-                        for (int chunkStart = USEDrowMin; chunkStart < USEDrows; chunkStart += chunkSize)
+                        for (int chunkStart = USEDrowMin; chunkStart < USEDrowMin + USEDrows; chunkStart += chunkSize)
                         {
                             Excel.Range FirstCell = worksheet.Cells[chunkStart, USEDcolMin];
-                            Excel.Range EndCell = worksheet.Cells[chunkStart + chunkSize, USEDcolMin + USEDcols];
+                            Excel.Range EndCell = worksheet.Cells[Math.Min(chunkStart + chunkSize, USEDrowMin + USEDrows - 1), USEDcolMin + USEDcols];
                             Excel.Range chunkRange = worksheet.Range[FirstCell, EndCell];
                             count += StripRangeInner(worksheet.Application, chunkRange);
                         }

@@ -448,8 +448,7 @@ namespace DrateTra
                 if (e.RowIndex < 0) return;
                 DataGridViewRow row = dataGridView.Rows[e.RowIndex];
                 String tag = (String)row.Cells[0].Value;
-                String elements = tag.Replace(", ", "|");
-                this.SelectTraceKey(elements);
+                this.SelectTraceKey(tag);
             }
         }
         private void comboFormula_SelectedValueChanged(object sender, EventArgs e)

@@ -75,6 +75,7 @@ namespace DrateTra.Task_Panes.WPF
                 settings.username = TextEmail.Text;
                 settings.Save();
                 await Manager.Login(TextEmail.Text, TextPassword.Password, pane);
+                if (!Manager.IsAuthenticated()) pane.LoginFail();
                 return;
             }
 
