@@ -101,7 +101,12 @@ namespace AddinExpress.MSO
         internal override Control CreateControl()
         {
             var button = new Button { Text = Caption, Enabled = Enabled, AutoSize = true };
-            button.Click += (s, e) => OnClick?.Invoke(this, this, false);
+            button.Click += (s, e) =>
+            {
+                // Add-in Express reports an error out of the add-in's handler, and Excel goes on.
+                try { OnClick?.Invoke(this, this, false); }
+                catch (Exception ex) { MessageBox.Show(ex.GetType().Name + ": " + ex.Message, Caption, MessageBoxButtons.OK, MessageBoxIcon.Error); }
+            };
             return control = button;
         }
     }

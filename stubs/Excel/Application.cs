@@ -17,6 +17,7 @@ namespace Microsoft.Office.Interop.Excel
         private int bookCount;
         private bool interactive = true;
         private bool editMode;
+        private XlCalculation calculation = XlCalculation.xlCalculationAutomatic;
 
         public ApplicationClass()
         {
@@ -40,7 +41,19 @@ namespace Microsoft.Office.Interop.Excel
             }
         }
         public Workbooks Workbooks { get; }
-        public XlCalculation Calculation { get; set; } = XlCalculation.xlCalculationAutomatic;
+
+        /// <summary>Setting it back from manual recalculates, as Excel does.</summary>
+        public XlCalculation Calculation
+        {
+            get => calculation;
+            set
+            {
+                bool resumed = calculation == XlCalculation.xlCalculationManual && value != XlCalculation.xlCalculationManual;
+                calculation = value;
+                if (resumed) Calculate();
+            }
+        }
+
         public bool ScreenUpdating { get; set; } = true;
 
         public bool Interactive

@@ -23,6 +23,8 @@ namespace Microsoft.Office.Interop.Excel
         private static readonly Regex r1c1 = new Regex(@"^R(\[-?\d+\]|\d+)?C(\[-?\d+\]|\d+)?$", RegexOptions.IgnoreCase);
         private static readonly Regex identifier = new Regex(@"\G[A-Z_\\][A-Z0-9_.]*", RegexOptions.IgnoreCase);
         private static readonly Regex number = new Regex(@"\G-?(?:\d+\.?\d*|\.\d+)(?:E[+-]?\d+)?", RegexOptions.IgnoreCase);
+        private static readonly Regex literalOrR1C1 = new Regex(
+            @"""(?:[^""]|"""")*""|'(?:[^']|'')*'|(?<![A-Z0-9_.$])R(?<r>\[-?\d+\]|\d+)?C(?<c>\[-?\d+\]|\d+)?(?![A-Z0-9_.(!\[])", RegexOptions.IgnoreCase);
 
         private readonly ApplicationClass app;
         private readonly WorksheetClass sheet;
@@ -60,6 +62,18 @@ namespace Microsoft.Office.Interop.Excel
                 return Errors.Value;
             }
         }
+
+        /// <summary>The formula with its R1C1 references in A1 text as seen from its cell, as Excel reads it back
+        /// (R2C2 is $B$2, R[0]C1 is $A11 and R10C[0] is B$10 in B11); strings and quoted sheet names stay.</summary>
+        public static string ToA1(string formula, int row, int col) => literalOrR1C1.Replace(formula, m =>
+        {
+            if (m.Value[0] == '"' || m.Value[0] == '\'') return m.Value;
+            string rowPart = m.Groups["r"].Value, colPart = m.Groups["c"].Value;
+            int r = Part(rowPart, row), c = Part(colPart, col);
+            if (r < 1 || c < 1 || r > WorksheetClass.MaxRow || c > WorksheetClass.MaxCol) return "#REF!";
+            string Anchor(string part) => part == "" || part[0] == '[' ? "" : "$";
+            return Anchor(colPart) + CellRange.ColumnName(c) + Anchor(rowPart) + r;
+        });
 
         private object Formula()
         {

@@ -107,14 +107,15 @@ namespace Microsoft.Office.Interop.Excel
 
         internal double Width(int col) => widths.TryGetValue(col, out var w) ? w : StandardWidth;
 
-        /// <summary>What typing the value into the cell does: "=..." is a formula (calculated at once unless calculation is off),
-        /// "'..." is text, numeric-looking text and other numbers become double, "" and null empty the cell.</summary>
+        /// <summary>What typing the value into the cell does: "=..." is a formula, kept with its R1C1 references in A1 text
+        /// and calculated at once unless calculation is off; "'..." is text, numeric-looking text and other numbers become double,
+        /// "" and null empty the cell.</summary>
         internal void Enter(int row, int col, object value)
         {
             var cell = Get(row, col);
             if (value is string s && s.Length > 1 && s[0] == '=')
             {
-                cell.Formula = s;
+                cell.Formula = Evaluator.ToA1(s, row, col);
                 cell.Value = null;
                 if (book.app.Calculation != XlCalculation.xlCalculationManual && enableCalculation) CalculateCell(row, col, cell);
                 return;

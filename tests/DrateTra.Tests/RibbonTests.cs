@@ -27,5 +27,22 @@ namespace DrateTra.Tests
                 Assert.True(Button(ribbon, "Login").Enabled);
             }
         }
+
+        [Fact]
+        public void InstancesIsOnlyEnabledAfterACloudLogin()
+        {
+            using (TestHost.Connect(out _))
+            using (var ribbon = AddinModule.CurrentInstance.CreateRibbonWindow())
+            {
+                ribbon.Show();
+                AddinModule.CurrentInstance.UpdateInterfaceForLive();
+                Assert.False(Button(ribbon, "Instances").Enabled);
+                Assert.True(Button(ribbon, "Explore").Enabled);
+
+                AddinModule.LoggedInViaInstance = false; // as Manager.Login does for a cloud account
+                AddinModule.CurrentInstance.UpdateInterfaceForLive();
+                Assert.True(Button(ribbon, "Instances").Enabled);
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Reflection;
 using System.Threading;
@@ -7,6 +8,7 @@ using System.Windows.Forms;
 using Newtonsoft.Json.Linq;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
+using Function = DrateTra.ELROBEXLib.XLLContainer.RemoteCall.Function;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -27,6 +29,9 @@ namespace DrateTra.Tests
             new ELROBEXLib().AutoOpen(Excel);
             new AddinModule().OnConnection(Excel);
             Invoker.CreateControl();
+            // Mono has no WPF: the first method compiled that calls FormAwait throws TypeLoadException; later ones compile, and
+            // run as long as they don't reach it (Manager.RecalculateWorkbook without a FormAwait).
+            try { Manager.RecalculateWorkbook(Excel); } catch (TypeLoadException) { }
         }
 
         // A new workbook, active, with its first sheet.
@@ -45,8 +50,27 @@ namespace DrateTra.Tests
             instance = NewInstance(server, (string)server.Data["user"]["password"]);
             Assert.True(instance.LoginIfRequired());
             typeof(Manager).GetField("_activeInstance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, instance);
+            AddinModule.LoggedInViaInstance = true;
             Pump(instance.ActivateAsync(Invoker));
             return server;
+        }
+
+        // What Refresh Workbook runs (Manager.Recalculate(true)) without its FormAwait, which is WPF: the workbook's calls are
+        // gathered and sent one function type after another in Instance.BatchProcessAsync's order, each time recalculating.
+        public static void RefreshWorkbook(Instance instance)
+        {
+            object Call(string name, params object[] args) =>
+                typeof(Instance).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(instance, args);
+            ELROBEXLib.CurrentInstance.BatchClearWorkbook(Excel.ActiveWorkbook.Name);
+            Manager.RecalculateWorkbook(Excel);
+            foreach (var function in new[] { Function.VariableGet, Function.ParentCount, Function.ParentGet, Function.ChildCount,
+                Function.ChildGet, Function.AliasGet, Function.CubeGetFirst, Function.CubeSet, Function.CubeGet })
+            {
+                var calls = (List<ELROBEXLib.XLLContainer.RemoteCall>)Call("gatherRemoteCallsOfType", function, null);
+                if (calls.Count == 0) continue;
+                Pump((Task<List<string>>)Call("BatchSetRequestAsync", calls, function));
+                Manager.RecalculateWorkbook(Excel);
+            }
         }
 
         public static Instance NewInstance(ElrobexServer.Server server, string password) =>

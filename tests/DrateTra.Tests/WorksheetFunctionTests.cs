@@ -47,6 +47,26 @@ namespace DrateTra.Tests
         }
 
         [Fact]
+        public void RefreshWorkbookShowsTheServersValuesAndSendsTheCubeSends()
+        {
+            using (var server = TestHost.Connect(out var instance))
+            {
+                var sheet = TestHost.NewSheet();
+                sheet.Cell(1, 1).Value = "Jan";
+                sheet.Cell(2, 1).Formula = CubeGetRevenue;
+                sheet.Cell(3, 1).Formula = "=CubeGet(\"Budget Planning\",\"Profit and Loss\",\"Actual\",\"Total Costs\",\"Q1\")";
+                sheet.Cell(4, 1).Formula = "=VariableGet(\"Budget Planning\",\"CurrentYear\")";
+                sheet.Cell(5, 1).Formula = "=ChildCount(\"Budget Planning\",\"Time\",\"\",\"Q1\")";
+                sheet.Cell(6, 1).Formula = "=CubeSend(1500,\"Budget Planning\",\"Profit and Loss\",\"Budget\",\"Revenue\",A1)";
+
+                TestHost.RefreshWorkbook(instance);
+
+                Assert.Equal(new object[] { 1000.0, 2120.0, "2024", 3.0 }, new[] { 2, 3, 4, 5 }.Select(row => sheet.Cell(row, 1).Value));
+                Assert.Equal(1500.0, (double)server.Data["models"][0]["cubes"][0]["cells"]["Budget|Revenue|Jan"]);
+            }
+        }
+
+        [Fact]
         public void WithoutAnInstanceTheFunctionsAnswerAddinError()
         {
             ELROBEXLib.CurrentInstance.RegisterInstance(null);

@@ -34,10 +34,25 @@ namespace DrateTra.Tests
                 Assert.Equal("Profit by Month", sheet.Name);
                 Assert.Equal(new object[] { "mdl-finance", "app-budget", "wv-pl" }, new[] { 2, 3, 4 }.Select(row => sheet.Cell(row, 2).Value));
                 Assert.Equal(true, sheet.Cell(2, 1).EntireRow.Hidden);
-                Assert.Equal("=SelectionSet(R2C2,R3C2,R4C2,\"Version\",\"Actual\")", sheet.Cell(7, 2).Formula);
+                Assert.Equal("=SelectionSet($B$2,$B$3,$B$4,\"Version\",\"Actual\")", sheet.Cell(7, 2).Formula);
                 Assert.Equal("Jan", sheet.Cell(10, 2).Value);
                 Assert.Equal("Revenue", sheet.Cell(11, 1).Value);
-                Assert.Equal("=CubeGet(\"Budget Planning\",\"Profit and Loss\",R7C2,R[0]C1,R10C[0])", sheet.Cell(11, 2).Formula);
+                Assert.Equal("=CubeGet(\"Budget Planning\",\"Profit and Loss\",$B$7,$A11,B$10)", sheet.Cell(11, 2).Formula);
+            }
+        }
+
+        [Fact]
+        public void ATitlePositionedAtAnotherElementIsShownReadAndReferencedAtThatElement()
+        {
+            using (var server = TestHost.Connect(out var instance))
+            {
+                server.Data["models"][0]["workviews"][0]["positioning"]["titles"][0]["element"] = "Budget";
+                var sheet = Open(instance, Workview.OpenMode.Formulas).Worksheet;
+                TestHost.RefreshWorkbook(instance);
+
+                Assert.Equal("=SelectionSet($B$2,$B$3,$B$4,\"Version\",\"Budget\")", sheet.Cell(7, 2).Formula);
+                Assert.Equal("=CubeGet(\"Budget Planning\",\"Profit and Loss\",$B$7,$A11,C$10)", sheet.Cell(11, 3).Formula);
+                Assert.Equal(1320.0, sheet.Cell(11, 3).Value);
             }
         }
 
@@ -114,13 +129,35 @@ namespace DrateTra.Tests
             {
                 var sheet = Open(instance, Workview.OpenMode.Live).Worksheet;
                 sheet.Cell(7, 3).Formula = "=\"Version \"&SelectionSet(R2C2,R3C2,R4C2,\"Version\",\"Budget\")";
+                TestHost.RefreshWorkbook(instance);
+                var cubeGets = Enumerable.Range(11, 5).SelectMany(row => Enumerable.Range(2, 4).Select(column => sheet.Cell(row, column)))
+                    .Where(cell => ((string)cell.Formula).StartsWith("=CubeGet(")).ToArray();
+                var refreshed = cubeGets.Select(cell => cell.Value).ToArray();
 
                 FormulaRemoval.StripWorksheet(sheet, false);
 
                 Assert.Equal("Actual", sheet.Cell(7, 2).Formula);
                 Assert.Equal("=\"Version \"&\"Budget\"", sheet.Cell(7, 3).Formula);
-                Assert.DoesNotContain("CubeGet", (string)sheet.Cell(11, 2).Formula);
+                Assert.Equal("Version Budget", sheet.Cell(7, 3).Value);
+                Assert.Equal(new object[] { 1000.0, 1200.0, 1100.0, 3300.0 }, refreshed.Take(4));
+                Assert.Equal(refreshed, cubeGets.Select(cell => cell.Value ?? ""));
+                Assert.All(cubeGets, cell => Assert.DoesNotContain("CubeGet", (string)cell.Formula));
                 Assert.Null(Manager.GetLiveWorksheet(sheet));
+            }
+        }
+
+        [Fact]
+        public void StripWorksheetInChunksReachesTheLastRowOfAUsedRangeThatBeginsBelowRowOne()
+        {
+            using (TestHost.Connect(out _))
+            {
+                var sheet = TestHost.NewSheet();
+                var rows = new[] { 10000, 30001, 34999 };
+                foreach (var row in rows) sheet.Cell(row, 1).Formula = "=SelectionSet(\"\",\"\",\"\",\"Version\",\"Budget\")";
+
+                FormulaRemoval.StripWorksheet(sheet, false);
+
+                Assert.All(rows, row => Assert.Equal("Budget", sheet.Cell(row, 1).Formula));
             }
         }
     }
