@@ -392,7 +392,7 @@ namespace DrateTra
                                     {
                                         case "aborted":
                                             frmWaiting.SetText($"Requesting Workview ({workview.Name})", "Error Aborted...");
-                                            return;
+                                            throw new Exception("Job aborted");
                                         case "finished":
                                             frmWaiting.SetText($"Requesting Workview ({workview.Name})", "Creating Worksheet...");
                                             frmWaiting.InvokeWhenRequired(control =>
@@ -409,6 +409,7 @@ namespace DrateTra
                                     }
                                     await Task.Delay(1000);
                                 }
+                                cancelSource.Token.ThrowIfCancellationRequested();
                             }, cancelSource.Token);
 
                             if(!cancelSource.IsCancellationRequested)

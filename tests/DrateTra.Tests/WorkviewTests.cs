@@ -100,6 +100,7 @@ namespace DrateTra.Tests
             {
                 var settings = Manager.GetLiveWorksheet(Open(instance, Workview.OpenMode.Live).Worksheet);
                 var dimension = settings.Definition.Dimensions["dim-time"];
+                dimension.Set = new[] { dimension.Set[0], new Elrobex.API.Responses.Workview.DimensionSet { Instructions = new Elrobex.API.Responses.Workview.SetInstruction[0] } };
                 var saved = false;
                 using (var editor = new FormSetEditor())
                 {
@@ -115,6 +116,9 @@ namespace DrateTra.Tests
                     Assert.Equal("Set - [Default»Jan], [Default»Feb], [Default»Mar](x4)", listing.Items.Single().getDisplayName());
 
                     groups.Single(group => group.Text == "Hierarchy Functions").DropDownItems.Cast<ToolStripItem>().Single(item => item.Text == "expand").PerformClick();
+                    // The edits of set 0 are kept while set 1 is shown, and saved with it.
+                    ((Button)editor.Controls["btnSetForward"]).PerformClick();
+                    Assert.Empty(listing.Items);
                     ((Button)editor.Controls["buttonSave"]).PerformClick();
                 }
                 Assert.True(saved);

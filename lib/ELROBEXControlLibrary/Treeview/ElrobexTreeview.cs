@@ -244,7 +244,7 @@ namespace ELROBEXControlLibrary.Treeview
 				x += DepthIndent;
 				if (ImageList != null && node.ImageIndex >= 0 && node.ImageIndex < ImageList.Images.Count)
 				{
-					g.DrawImage(ImageList.Images[node.ImageIndex], x, y, h, h);
+					using (var image = ImageList.Images[node.ImageIndex]) g.DrawImage(image, x, y, h, h);
 					x += h + 2;
 				}
 				var text = node.Text ?? "";

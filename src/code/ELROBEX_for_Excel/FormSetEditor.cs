@@ -35,6 +35,7 @@ namespace DrateTra
 		private Elrobex.API.Responses.Functions.List.Set _instructions;
 		private readonly string NoAliasDefaultText = "No Alias";
 		private int setIndex = 0;
+		private Dictionary<int, SetInstruction[]> _unsavedSets = new Dictionary<int, SetInstruction[]>();
 		private const int MAX_ELEMENTS = 15000;
 		private Dictionary<string, Elrobex.API.Responses.Functions.List.Function> _functionMapping = new Dictionary<string, Elrobex.API.Responses.Functions.List.Function>();
 		private TextInfo textInfo;
@@ -261,11 +262,12 @@ namespace DrateTra
 		{
 			if (!_dimension.Set.InBounds(index)) throw new Exception("Index out of range. Set does not exist.");
 			setIndex = index;
+			if (!_unsavedSets.TryGetValue(index, out var instructions)) instructions = _dimension.Set[index].Instructions;
 			sortableListing.BatchStart();
 			sortableListing.ItemsClear();
-			for (int i = 0; i < _dimension.Set[index].Instructions.Length; i++)
+			for (int i = 0; i < instructions.Length; i++)
 			{
-				InstructionAdd(_dimension.Set[index].Instructions[i]);
+				InstructionAdd(instructions[i]);
 			}
 			sortableListing.BatchStop();
 			lblSetIndex.Text = $"Set {setIndex} of {_dimension.Set.Length - 1}";
@@ -651,7 +653,8 @@ namespace DrateTra
 			{
 				instructionList[i] = (SetInstruction)sortableListing.Items[i].Tag;
 			}
-			_dimension.Set[setIndex].Instructions = instructionList;
+			_unsavedSets[setIndex] = instructionList;
+			foreach (var set in _unsavedSets) _dimension.Set[set.Key].Instructions = set.Value;
 			Close();
 			if (OnSave != null) OnSave();
 		}
@@ -757,7 +760,9 @@ namespace DrateTra
 
 		private void ChangeSet(int direction)
 		{
-			if (_dimension.Set.InBounds(setIndex + direction)) UpdateInstructions(setIndex + direction);
+			if (!_dimension.Set.InBounds(setIndex + direction)) return;
+			_unsavedSets[setIndex] = sortableListing.Items.Select(item => (SetInstruction)item.Tag).ToArray();
+			UpdateInstructions(setIndex + direction);
 		}
 
 		private void FormSetEditor_Load(object sender, EventArgs e)
@@ -786,6 +791,7 @@ namespace DrateTra
 			try
 			{
 				var list = JsonConvert.DeserializeObject<List<SetInstruction>>(Clipboard.GetText());
+				if (list == null) throw new Exception("Clipboard is empty");
 				sortableListing.BatchStart();
 				foreach (SetInstruction instruction in list)
 				{
