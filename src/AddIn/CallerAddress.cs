@@ -18,7 +18,7 @@ namespace DrateTra
             BookAndSheet = bookAndSheet;
             string[] parts = bookAndSheet.Split(']');
             Worksheet = parts[1];
-            Workbook = parts[0] + "]";
+            Workbook = parts[0].Substring(1);
             Row1 = row1;
             Row2 = row2;
             Column1 = column1;

@@ -27,6 +27,7 @@ namespace DrateTra.Tests
                 Assert.Equal("*RECALC", sheet.Cell(4, 1).Value);
                 var call = Assert.Single(Queued(sheet, Function.CubeGet));
                 Assert.Equal(new[] { 2, 3 }, call.Addresses.Select(address => address.Row1));
+                Assert.Equal(2, call.Addresses[0].ToRange()?.Row);
                 Assert.Equal(new[] { "Actual", "Revenue", "Jan" }, ((ELROBEXLib.XLLContainer.RemoteCallCubeGet)call).GetElms());
             }
         }
