@@ -172,12 +172,12 @@ namespace DrateTra
 
         public long ReadLong(int row, int column)
         {
-            return (long)((double)((Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, column]).Value);
+            return Convert.ToInt64(((Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, column]).Value);
         }
 
         public string ReadString(int row, int column)
         {
-            return (string)((Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, column]).Value;
+            return Convert.ToString(((Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, column]).Value);
         }
         public void WriteLong(int row, int column, long value)
         {
@@ -187,7 +187,7 @@ namespace DrateTra
         private void WriteString(int row, int column, string data)
         {
             var c = (Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, column];
-            c.Value = data;
+            c.Value = "'" + data;
             c.WrapText = false;
         }
 
