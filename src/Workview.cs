@@ -276,7 +276,7 @@ namespace DrateTra.Workviews
             {
                 var rows   = worksheet.UsedRange.Rows.Count;
                 if (rows < 2) continue;
-                var id     = (string)((Excel.Range)worksheet.Cells[1, 2]).Value;
+                var id     = ((Excel.Range)worksheet.Cells[1, 2]).Value as string;
                 if (id == uid)
                 {
                     return worksheet;
@@ -377,7 +377,7 @@ namespace DrateTra.Workviews
                             range            = (Excel.Range)Worksheet.Cells[myStartY, 2];
 
                             if (Mode == OpenMode.Values)    range.Value     = capture.Element;
-                            else                            range.Formula   = "=SelectionSet(R2C2,R3C2,R4C2,\"" + str + "\",\"" + capture.Element + "\")";
+                            else                            range.Formula   = "=SelectionSet(R2C2,R3C2,R4C2,\"" + str?.Replace("\"", "\"\"") + "\",\"" + capture.Element?.Replace("\"", "\"\"") + "\")";
                             myStartY++;
                         }
                     }
@@ -799,7 +799,7 @@ namespace DrateTra.Workviews
                                                 var split     = myElemName.Split('»');
                                                 myElemName    = split[1];
                                             }
-                                            padder.Append("\"").Append(myElemName).Append("\"");
+                                            padder.Append("\"").Append(myElemName.Replace("\"", "\"\"")).Append("\"");
                                         }
                                     }
                                     #endregion

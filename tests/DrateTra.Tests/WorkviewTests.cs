@@ -94,6 +94,26 @@ namespace DrateTra.Tests
         }
 
         [Fact]
+        public void ALiveWorkviewIsFoundAgainFromItsSavedEntry()
+        {
+            using (TestHost.Connect(out var instance))
+            {
+                var workview = Open(instance, Workview.OpenMode.Live);
+                workview.WorkviewID = "0042";
+                new SettingsManager(workview.Worksheet.Application.ActiveWorkbook).SaveWorkview(workview);
+                workview.Worksheet.Activate();
+                var other = (Excel.Worksheet)workview.Worksheet.Application.ActiveWorkbook.Worksheets.Add();
+                other.Cell(1, 2).Value = 2024;
+                other.Cell(2, 1).Value = "Notes";
+                Workview.Workviews.TryRemove(workview.UniqueID, out _);
+
+                var found = Workview.CreateFromWorkviewSettings(Manager.GetLiveWorksheet(workview.Worksheet));
+                Assert.Equal(workview.Worksheet.Name, found.Worksheet.Name);
+                Assert.Equal("0042", found.WorkviewID);
+            }
+        }
+
+        [Fact]
         public void TheSetEditorListsTheLibraryAndSet0AndSavesTheEditedListIntoTheDefinition()
         {
             using (TestHost.Connect(out var instance))
