@@ -483,7 +483,7 @@ namespace DrateTra
 				}
 
 				JObject setTask = (JObject)results[1];
-				SetInstructions = setTask["content"].ToObject<Elrobex.API.Responses.Functions.List.Set>();
+				SetInstructions = JObject.Parse((string)setTask["content"]).ToObject<Elrobex.API.Responses.Functions.List.Set>();
 			}
 		}
 
@@ -1273,7 +1273,7 @@ namespace DrateTra
 		public static Instance GetElrobexInstance(bool showError = false) {
 			Instance elrobex = Manager.GetActiveInstance();
 			if (elrobex == null || !elrobex.IsAuthed) {
-                MessageBox.Show("The user is not authenticated with the active instance.", "ELROBEX", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                if (showError) MessageBox.Show("The user is not authenticated with the active instance.", "ELROBEX", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return null;
             } else {
                 return elrobex;

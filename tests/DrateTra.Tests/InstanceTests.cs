@@ -38,6 +38,18 @@ namespace DrateTra.Tests
         }
 
         [Fact]
+        public void ActivateLoadsHomeModelsAndSetInstructions()
+        {
+            using (var server = ElrobexServer.Server.Start())
+            {
+                var instance = TestHost.NewInstance(server, (string)server.Data["user"]["password"]);
+                instance.Activate();
+                Assert.Equal("Finance", instance.Models["mdl-finance"].Name);
+                Assert.Contains(instance.SetInstructions.Groups, group => group.GetTitleName == "Hierarchy Functions");
+            }
+        }
+
+        [Fact]
         public void FetchModelListAddsNewModelsAndDropsGoneOnes()
         {
             using (var server = TestHost.Connect(out var instance))
