@@ -270,6 +270,7 @@ namespace DrateTra
             }
             catch (HttpError)
             {
+                pane.InvokeWhenRequired(form => pane.LoginFail());
             }
             catch (HttpRequestException)
             {
