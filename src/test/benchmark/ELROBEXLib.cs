@@ -46,7 +46,7 @@ namespace DrateTra {
       return XLLContainer.batch.Values.ToArray();
     }
     internal int BatchSize(string worksheetKey) {
-      return XLLContainer.BatchSize();
+      return worksheetKey == null ? XLLContainer.BatchSize() : BatchAll().SelectMany(calls => calls).Count(call => call.IsOnWorksheet(worksheetKey));
     }
     internal void BatchInvalidate(string worksheetKey) {
       XLLContainer.BatchInvalidate(worksheetKey);
@@ -374,6 +374,10 @@ namespace DrateTra {
             batchList.Add(rc);
             batch.Add(input, x);
           }
+        } else {
+          CallerAddress address = ((RemoteCall)func).Addresses[0];
+          batch[input][0].AddAddress(address);
+          batch[input][0].AddWorksheet(address.BookAndSheet);
         }
         return "*RECALC";
       }
@@ -400,7 +404,7 @@ namespace DrateTra {
         ADXExcelRef reference = XLLContainer.Module.CallWorksheetFunction(ADXExcelWorksheetFunction.xlfCaller) as ADXExcelRef;
         const ADXExcelWorksheetFunction xlSheetNm = (ADXExcelWorksheetFunction)0x4005;
         string workbookAndSheet = XLLContainer.Module.CallWorksheetFunction(xlSheetNm, reference).ToString();
-        CallerAddress newAddy = new CallerAddress(workbookAndSheet, reference.RowFirst + 1, reference.ColumnFirst + 1, reference.RowFirst + 1, reference.ColumnLast + 1);
+        CallerAddress newAddy = new CallerAddress(workbookAndSheet, reference.RowFirst + 1, reference.ColumnFirst + 1, reference.RowLast + 1, reference.ColumnLast + 1);
         return newAddy;
       }
 
@@ -678,7 +682,7 @@ namespace DrateTra {
 
         } catch (Exception x) {
           Logging.GetDefaultInstance().LogException("ELROBEXLib", "AliasGet", "Storing the RemoteCall", x);
-          return "";
+          return "*ERROR";
         }
       }
 
