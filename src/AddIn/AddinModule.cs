@@ -145,7 +145,7 @@ namespace DrateTra
                 MessageBox.Show("The active cell holds no SelectionSet formula.", "ELROBEX", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
             }
-            new FormSelection(cell, ExcelApp).ShowDialog();
+            using (var form = new FormSelection(cell, ExcelApp)) form.ShowDialog();
         }
 
         /// <summary>
