@@ -15,7 +15,7 @@ namespace DrateTra.Forms
 
         private FormFormulaEditor(string formula, Action<string> onSave)
         {
-            var panelButtons = new Panel { Dock = DockStyle.Bottom, Height = 40 };
+            var panelButtons = new Panel { Dock = DockStyle.Bottom, Height = 40, Width = 584 };
             var buttonSave = new Button { Text = "Save", Anchor = AnchorStyles.Top | AnchorStyles.Right, Location = new Point(416, 8) };
             var buttonCancel = new Button { Text = "Cancel", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Top | AnchorStyles.Right, Location = new Point(497, 8) };
             buttonSave.Click += (s, e) =>
@@ -24,6 +24,7 @@ namespace DrateTra.Forms
                 DialogResult = DialogResult.OK;
                 Close();
             };
+            buttonCancel.Click += (s, e) => Close();
             panelButtons.Controls.AddRange(new Control[] { buttonSave, buttonCancel });
             Controls.Add(textFormula);
             Controls.Add(panelButtons);
