@@ -16,6 +16,7 @@ namespace DrateTra
     public class FormVariables : Form
     {
         private string _selectedModel;
+        private ContextMenu _menu;
 
         public FormVariables()
         {
@@ -152,7 +153,8 @@ namespace DrateTra
                 if (focus != null && focus.Bounds.Contains(e.Location))
                 {
                     //Add the option to show options
-                    ContextMenu menu = new System.Windows.Forms.ContextMenu();
+                    _menu?.Dispose();
+                    ContextMenu menu = _menu = new System.Windows.Forms.ContextMenu();
                     MenuItem item = new MenuItem("Edit");
                     item.Click += (sender2, e2) =>
                     {
@@ -176,14 +178,14 @@ namespace DrateTra
         {
             if (comboModels.SelectedItem == null)
             {
-                listVariables.Clear();
+                listVariables.Items.Clear();
             }
             else
             {
-                var c = (ComboBoxItem)comboModels.SelectedItem;
-                if (string.IsNullOrEmpty(c.Tag) || c == null)
+                var c = comboModels.SelectedItem as ComboBoxItem;
+                if (c == null || string.IsNullOrEmpty(c.Tag))
                 {
-                    listVariables.Clear();
+                    listVariables.Items.Clear();
                 }
                 else
                 {

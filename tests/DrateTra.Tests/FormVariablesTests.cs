@@ -59,6 +59,15 @@ namespace DrateTra.Tests
                 variables.Add(new JObject { { "key", "Added" }, { "value", "elsewhere" } });
                 buttons["toolStripRefresh"].PerformClick();
                 TestHost.PumpUntil(() => Listed().Contains("Added=elsewhere"));
+
+                // With no models left the combo holds only a dash; selecting it empties the list but keeps its columns.
+                ((JArray)server.Data["models"]).Clear();
+                buttons["toolStripRefresh"].PerformClick();
+                var combo = (ToolStripComboBox)buttons["comboModels"];
+                TestHost.PumpUntil(() => combo.Items.Count == 1 && combo.Items[0] is string);
+                combo.SelectedIndex = 0;
+                Assert.Empty(list.Items);
+                Assert.Equal(2, list.Columns.Count);
             }
         }
     }
