@@ -194,25 +194,25 @@ namespace DrateTra
 
         private String CustomFormatNumber(String valString)
         {
-            bool isFloat = float.TryParse(valString, out Single val);
+            bool isFloat = double.TryParse(valString, out Double val);
             if (!isFloat) return valString;
             String format = (String)comboNumberFormat.SelectedItem;
             switch (format)
             {
                 case "#,###":
-                    return String.Format("{0: #, ##0; (#,##0)} ", val);
+                    return String.Format("{0:#,##0;(#,##0)}", val);
                 case "#,###.0":
-                    return String.Format("{0: #, ##0.0; (#,##0.0)} ", val);
+                    return String.Format("{0:#,##0.0;(#,##0.0)}", val);
                 case "#,###.00":
-                    return String.Format("{0: #, ##0.00; (#,##0.00)} ", val);
+                    return String.Format("{0:#,##0.00;(#,##0.00)}", val);
                 case "#,###.000":
-                    return String.Format("{0: #, ##0.000; (#,##0.000)} ", val);
+                    return String.Format("{0:#,##0.000;(#,##0.000)}", val);
                 case "#,###.0000":
-                    return String.Format("{0: #, ##0.0000; (#,##0.0000)} ", val);
+                    return String.Format("{0:#,##0.0000;(#,##0.0000)}", val);
                 case "#,###.00000":
-                    return String.Format("{0: #, ##0.00000; (#,##0.00000)} ", val);
+                    return String.Format("{0:#,##0.00000;(#,##0.00000)}", val);
                 case "#,###.000000":
-                    return String.Format("{0: #, ##0.000000; (#,##0.000000)} ", val);
+                    return String.Format("{0:#,##0.000000;(#,##0.000000)}", val);
                 case "Unformatted":
                     return valString;
                 default:
@@ -229,6 +229,7 @@ namespace DrateTra
         {
             selectedKey = key;
             if (!subtrace.ContainsKey(selectedKey)) return;
+            formulaInUse.Clear();
             splitContainer1.Panel2Collapsed = false;
             JArray points = subtrace[selectedKey];
             for (int j = 0; j < points.Count; j++)
