@@ -78,7 +78,7 @@ namespace DrateTra
                                 if (jobStatus == "aborted")
                                 {
                                     frmWaiting.SetText("Searching History", "Error Aborted...");
-                                    return;
+                                    throw new Exception("Job aborted.");
                                 }
                                 else if (jobStatus == "finished")
                                 {
@@ -89,6 +89,7 @@ namespace DrateTra
 
                             await Task.Delay(1000);
                         }
+                        _cancelSource.Token.ThrowIfCancellationRequested();
                     }, _cancelSource.Token);
 
                     if (!_cancelSource.IsCancellationRequested)
@@ -102,6 +103,8 @@ namespace DrateTra
                     {
                         var result = await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobID, true).ConfigureAwait(false);
                     }
+
+                    this.InvokeWhenRequired(form => Close());
                 }
                 catch (Exception ex)
                 {
@@ -127,10 +130,10 @@ namespace DrateTra
         }
         private void Present(AuditResult response)
         {
+            elementHost1.ChildChanged += (object sender, System.Windows.Forms.Integration.ChildChangedEventArgs e) => { DrateTra.Utility.Utilities.AdjustFormSize(this); };
             elementHost1.Child = new Forms.CellHistoryControl();
 
             var historyCtrl = elementHost1.Child as Forms.CellHistoryControl;
-            elementHost1.ChildChanged += (object sender, System.Windows.Forms.Integration.ChildChangedEventArgs e) => { DrateTra.Utility.Utilities.AdjustFormSize(this); };
             historyCtrl.Initialize(this, _instance, _application, _cube, _elements, response);
 
             ShowInTaskbar = true;
