@@ -77,12 +77,12 @@ namespace DrateTra.Forms
             frm.elementHost1.AutoSize = true;
             frm.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
-            frm.elementHost1.Child = awaitControl;
-
             frm.elementHost1.ChildChanged += (sender, e) =>
             {
                 AdjustFormSize(frm);
             };
+
+            frm.elementHost1.Child = awaitControl;
             
             frm.Text = "Waiting...";
 

@@ -98,6 +98,7 @@ namespace DrateTra.Forms
             };
 
             messageBoxControl.Initialize(form, message, button, messageBoxImage);
+            Utilities.AdjustFormSize(form);
 
             form.ShowInTaskbar = true;
 
