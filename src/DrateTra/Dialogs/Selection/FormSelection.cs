@@ -185,7 +185,7 @@ namespace DrateTra
                     {
                         Excel.Range cell = (Excel.Range)a;
 
-                        functionTypes[i] = (string)cell.Value;
+                        functionTypes[i] = Convert.ToString(cell.Value);
                     }
                     else if (a is string)
                     {
@@ -219,13 +219,13 @@ namespace DrateTra
                         quote = quote == 0 ? 1 : 0;
                         break;
                     case "(":
-                        depth++;
+                        if (quote == 0) depth++;
                         break;
                     case ")":
-                        depth--;
+                        if (quote == 0) depth--;
                         break;
                     case ",":
-                        if (quote == 0)
+                        if (quote == 0 && depth == 1)
                         {
                             parsed.Add(parse);
                             parse = "";
@@ -237,7 +237,7 @@ namespace DrateTra
                 {
                     continue;
                 }
-                else if (character.Equals("(") || character.Equals(","))
+                else if (depth == 1 && quote == 0 && (character.Equals("(") || character.Equals(",")))
                 {
                     continue;
                 }
@@ -276,12 +276,19 @@ namespace DrateTra
             {
                 formula += parsed[i] + ",";
             }
-            formula += "\"" + selection + "\")";
+            formula += "\"" + selection.Replace("\"", "\"\"") + "\")";
             try
             {
                 Excel.Range range = (Excel.Range)ExcelApp.Evaluate("=" + address);
                 range.Formula = formula;
-            } catch (Exception) { }
+            } catch (Exception)
+            {
+                this.InvokeWhenRequired(form =>
+                {
+                    MsgBox.Show("The selection could not be saved.", "ELROBEX", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                });
+                return;
+            }
 
             Close();
 
