@@ -105,6 +105,8 @@ namespace Microsoft.Office.Interop.Excel
         object Value { get; set; }
         object Formula { get; set; }
         object FormulaArray { get; set; }
+        /// <summary>Set only: the stand-in keeps formulas in A1 text.</summary>
+        object FormulaR1C1 { set; }
         object NumberFormat { get; set; }
         object IndentLevel { get; set; }
         object ColumnWidth { get; set; }

@@ -273,6 +273,12 @@ namespace Microsoft.Office.Interop.Excel
             set => Formula = value;
         }
 
+        /// <summary>One formula, or a grid as one per cell, with R1C1 references (Enter reads them).</summary>
+        public object FormulaR1C1
+        {
+            set => Formula = value;
+        }
+
         public object NumberFormat
         {
             get => GetFormat("NumberFormat");

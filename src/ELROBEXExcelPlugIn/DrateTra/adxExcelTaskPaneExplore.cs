@@ -206,6 +206,7 @@ namespace DrateTra
                         catch (Exception e)
                         {
                             Logging.GetDefaultInstance().LogException("adxExcelTaskPaneExplore", "RefreshWorkview", "CreateSlice Failed: " + workviewName + "[" + workviewId + "]", e);
+                            MessageBox.Show("The workview could not be written into the worksheet.", "Workview Notice", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                         }
                         finally
                         {
@@ -235,7 +236,7 @@ namespace DrateTra
             {
                 string dimId = (string)position[i]["id"];
                 bool visible = false;
-                for (int j = 0; j < members.Count; j++)
+                for (int j = 0; members != null && j < members.Count; j++)
                 {
                     JObject member = (JObject)members[j];
                     string type = (string)member["type"];
@@ -349,7 +350,7 @@ namespace DrateTra
                         }
                         else
                         {
-                            c.Formula = (object)("=SelectionSet(R1C2,R2C2,R3C2,\"" + title.GetDimensionName() + "\",\"" + title.GetSelection() + "\")");
+                            c.FormulaR1C1 = (object)("=SelectionSet(R1C2,R2C2,R3C2,\"" + title.GetDimensionName()?.Replace("\"", "\"\"") + "\",\"" + title.GetSelection()?.Replace("\"", "\"\"") + "\")");
                         }
                         y++;
                     }
@@ -372,7 +373,7 @@ namespace DrateTra
             {
                 for (int cly = 0; cly < tcols.Count; cly++)
                 {
-                    x = trows.Count + 1;
+                    x = (trows != null ? trows.Count : 0) + 1;
                     JObject columnX = (JObject)tcols[cly];
                     string type = (string)columnX["type"];
                     string columnDimId = (string)columnX["id"];
@@ -768,11 +769,11 @@ namespace DrateTra
                                                     elv = elvy[1];
                                                 }
                                             }
-                                            cubeGetter += "\"" + elv + "\"";
+                                            cubeGetter += "\"" + elv?.Replace("\"", "\"\"") + "\"";
                                             found = false;
                                         }
                                     }
-                                    string formulaF = "=CubeGet(\"" + activityName + "\",\"" + ncName + "\"" + cubeGetter + ")";
+                                    string formulaF = "=CubeGet(\"" + activityName?.Replace("\"", "\"\"") + "\",\"" + ncName?.Replace("\"", "\"\"") + "\"" + cubeGetter + ")";
                                     formulas[rx, ry] = formulaF;
                                 }
                             }
@@ -798,7 +799,7 @@ namespace DrateTra
                 Excel.Range rg1 = Cell[firstRowY, firstColumnX] as Excel.Range;
                 Excel.Range rg2 = Cell[(firstRowY + rowsX.Count) - 1, (firstColumnX + columns.Count) - 1] as Excel.Range;
                 Excel.Range Rg = worksheet.get_Range(rg1, rg2);
-                Rg.FormulaArray = formulas;
+                Rg.FormulaR1C1 = formulas;
             }
         }
 
@@ -825,7 +826,7 @@ namespace DrateTra
                 // 0 : Model
                 tnModels.ImageIndex = 0;
                 tnModels.SelectedImageIndex = 0;
-                JArray models = (JArray)home["models"];
+                JArray models = (JArray)home?["models"];
                 if (models != null)
                 {
                     for (int m = 0; m < models.Count; m++)
@@ -838,7 +839,8 @@ namespace DrateTra
                         tnModel.SelectedImageIndex = 0;
                         // Select default app for model
                         JArray rac = (JArray)model["activities"];
-                        if (rac.Count > 0)
+                        defaultApp = "";
+                        if (rac != null && rac.Count > 0)
                         {
                             defaultApp = (string)((JObject)rac[0])["activityid"];
                         }
