@@ -37,6 +37,10 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
 
         private void TreeListView_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            // A press on the scrollbar is left to the scrollbar
+            for (var source = e.OriginalSource as Visual; source != null; source = VisualTreeHelper.GetParent(source) as Visual)
+                if (source is System.Windows.Controls.Primitives.ScrollBar) return;
+
             _isSelecting = true;
             _selectionStartPoint = e.GetPosition(TreeListView);
             _isClick = true; // Assume it's a click initially
@@ -45,6 +49,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
             SelectionRectangle.Height = 0;
             SelectionRectangle.Margin = new Thickness(_selectionStartPoint.X, _selectionStartPoint.Y, 0, 0);
             SelectionRectangle.Visibility = System.Windows.Visibility.Visible;
+            TreeListView.CaptureMouse();
 
             e.Handled = true;
         }
@@ -93,6 +98,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
                 else
                 {
                     SelectionRectangle.Width = width;
+                    SelectionRectangle.Margin = new Thickness(_selectionStartPoint.X, _selectionStartPoint.Y, 0, 0);
                 }
 
                 if (height < 0)
@@ -123,6 +129,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
             if (_isSelecting)
             {
                 _isSelecting = false;
+                TreeListView.ReleaseMouseCapture();
                 SelectionRectangle.Visibility = System.Windows.Visibility.Collapsed;
 
                 // Check if it's not a single click by checking the flag
@@ -207,8 +214,8 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
 
         private void SetExpansionForAllNodes(bool isExpanded)
         {
-            foreach (var item in _flattenedTree)
-                item.Item.IsExpanded = isExpanded;
+            foreach (var item in _treeData.SelectMany(root => FlattenNode(root)))
+                item.IsExpanded = isExpanded;
 
             UpdateFlattenedTree();
         }
@@ -289,6 +296,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
             SelectionRectangle.Height = 0;
             SelectionRectangle.Margin = new Thickness(_selectionStartPoint.X, _selectionStartPoint.Y, 0, 0);
             SelectionRectangle.Visibility = System.Windows.Visibility.Visible;
+            TreeListView.CaptureMouse();
 
             e.Handled = true;
         }
