@@ -105,6 +105,7 @@ namespace DrateTra.Forms
                     Logging.GetDefaultInstance().Error("Dimension View", "LoadHierarchies", ex.Message);
                     MsgBox.Show("Failed to load dimension.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
                 }));
+                DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
             }
         }
 
@@ -129,6 +130,7 @@ namespace DrateTra.Forms
                             Logging.GetDefaultInstance().Error("Dimension View", "LoadElements", ex.Message);
                             MsgBox.Show("Failed to load elements.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
                         }));
+                        DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
                     }
                 }
             }
@@ -155,6 +157,7 @@ namespace DrateTra.Forms
                             Logging.GetDefaultInstance().Error("Dimension View", "LoadElements", ex.Message);
                             MsgBox.Show("Failed to load elements.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
                         }));
+                        DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
                     }
                 }
             }

@@ -8,7 +8,7 @@ namespace DrateTra.Task_Panes.WPF.Utilities
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            if (value is double originalValue && parameter is string paramString && double.TryParse(paramString, out double paramValue))
+            if (value is double originalValue && parameter is string paramString && double.TryParse(paramString, NumberStyles.Float, CultureInfo.InvariantCulture, out double paramValue))
             {
                 // Subtract the parameter value from the bound value if both are double type
                 return originalValue - paramValue;
