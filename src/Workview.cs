@@ -806,7 +806,7 @@ namespace DrateTra.Workviews
                                     isFound = false;
                                 }
 
-                                formulaArray[row, col] = $@"=CubeGet(""{ActivityName}"",""{cubeNameAdjusted}""{padder})";
+                                formulaArray[row, col] = $@"=CubeGet(""{ActivityName?.Replace("\"", "\"\"")}"",""{cubeNameAdjusted?.Replace("\"", "\"\"")}""{padder})";
                             }
                         }
 
