@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Excel = Microsoft.Office.Interop.Excel;
 
 namespace DrateTra.Formula {
@@ -131,10 +132,8 @@ namespace DrateTra.Formula {
                     if (span.Trim() == "") {
                         this.constNumber = 0;
                     } else if (span.IndexOf("(") == -1 && span.IndexOf("[") == -1 && span.IndexOf("'") == -1 && span.IndexOf("\"") == -1 && span.IndexOf("\"") == -1) {
-                        if (Expression.IsNumeric(span) == false)
+                        if (Expression.IsNumeric(span) == false || !double.TryParse(span, NumberStyles.Float, CultureInfo.InvariantCulture, out this.constNumber))
                             constRange = span;
-                        else
-                            this.constNumber = double.Parse(span);
                     } else if (span.StartsWith("(") && span.EndsWith(")")) {
                         this.constExpression = span.Substring(1, span.Length - 2);
                         this.arguments.Add(new Expression(this.constExpression, this));
@@ -149,7 +148,7 @@ namespace DrateTra.Formula {
                         this.constExpression = null;
                         this.arguments = this.functionArgumentsToExpressions(span);
                     } else {
-                        return;
+                        constRange = span;
                     }
 
                     this.constant = true;
@@ -168,12 +167,11 @@ namespace DrateTra.Formula {
                         return this;
                     }
                 }
-            } else {
-                for (int i = 0; i < this.arguments.Count; i++) {
-                    Expression result = this.arguments[i].FindFirstFunctionOfTypes(functions);
-                    if (result != null) {
-                        return result;
-                    }
+            }
+            for (int i = 0; i < this.arguments.Count; i++) {
+                Expression result = this.arguments[i].FindFirstFunctionOfTypes(functions);
+                if (result != null) {
+                    return result;
                 }
             }
             return null;
@@ -278,6 +276,9 @@ namespace DrateTra.Formula {
                         possOperator++;
                         break;
                     case '\'':
+                        if (!inString) {
+                            inSquare = !inSquare;
+                        }
                         break;
                     case '"':
                         inString = !inString;
@@ -326,7 +327,7 @@ namespace DrateTra.Formula {
             if (this.constString != null) {
                 return this.constString;
             } else {
-                if (this.constFunction != null || this.constRange != null || this.constExpression != null) {
+                if (this.constFunction != null || this.constRange != null || this.constExpression != null || this.operators.Replace("&", "") != "") {
                     Excel._Application excel = null;
                     try {
                         excel = AddinModule.CurrentInstance.ExcelApp;
@@ -337,13 +338,16 @@ namespace DrateTra.Formula {
                             Excel.Range range = (Excel.Range)result;
                             return range.Value + "";
                         } else {
-                            return (string)result;
+                            return result is double || result is bool ? result + "" : (string)result;
                         }
 
                     } catch (Exception ex) {
                         return "*IN_ERROR";
                     }
                 } else {
+                    if (this.arguments.Count == 0) {
+                        return this.constNumber + "";
+                    }
                     List<string> resultSet = new List<string>();
                     for (int i = 0; i < arguments.Count; i++) {
                         resultSet.Add(arguments[i].Resolve());

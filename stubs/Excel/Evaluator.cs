@@ -10,7 +10,7 @@ namespace Microsoft.Office.Interop.Excel
 {
     /// <summary>
     /// Evaluates a formula made of: "strings", numbers, TRUE/FALSE, references (A1 or R1C1 with R[n]C[m], optionally
-    /// Sheet1! or 'Sheet name'!, optionally :second corner), workbook names, calls of registered functions, and &amp; joins.
+    /// Sheet1! or 'Sheet name'!, optionally :second corner), workbook names, calls of registered functions, &amp; joins and + sums.
     /// Anything else gives an Excel error value: #NAME? for an unknown function or name, #VALUE! otherwise.
     /// </summary>
     internal sealed class Evaluator
@@ -83,11 +83,12 @@ namespace Microsoft.Office.Interop.Excel
             return result;
         }
 
-        /// <summary>operand ( &amp; operand )*</summary>
+        /// <summary>operand ( &amp; operand )* or operand ( + operand )*</summary>
         private object Expression()
         {
             var first = Operand();
             Skip();
+            if (Peek('+')) return Sum(first);
             if (!Peek('&')) return first;
             var joined = new StringBuilder();
             object error = Join(first, joined);
@@ -99,6 +100,23 @@ namespace Microsoft.Office.Interop.Excel
                 Skip();
             }
             return error ?? joined.ToString();
+        }
+
+        /// <summary>Numbers added up (an empty cell counts 0); an error operand gives that error, any other value #VALUE!.</summary>
+        private object Sum(object value)
+        {
+            double sum = 0;
+            object error = null;
+            while (true)
+            {
+                if (value is CellRange range) value = range.SingleValue();
+                if (value is double d) sum += d;
+                else if (value != null) error ??= value is int ? value : Errors.Value;
+                Skip();
+                if (!Peek('+')) return error ?? sum;
+                pos++;
+                value = Operand();
+            }
         }
 
         private static object Join(object value, StringBuilder joined)

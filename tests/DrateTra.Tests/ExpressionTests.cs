@@ -10,12 +10,15 @@ namespace DrateTra.Tests
         public void FindsTheCubeGetAndResolvesItsArgumentsThroughExcel()
         {
             var sheet = TestHost.NewSheet();
+            sheet.Name = "Plan 2024";
             ((Excel.Range)sheet.Cells[2, 2]).Value = "Actual";
-            var call = new Expression("\"Total: \"&CubeGet(\"Sales, Plan\",\"Revenue\",B2&\"»Q1\",R2C2)", null)
+            ((Excel.Range)sheet.Cells[3, 2]).Value = 2023.0;
+            var call = new Expression("IFERROR(\"Total: \"&CubeGet(\"Sales, Plan\",\"Revenue\",B2&\"»Q1\",R2C2,'Plan 2024'!B2,2024,B3+1,TRUE),\"\")", null)
                 .FindFirstFunctionOfTypes(new[] { "CubeGetFirst", "CubeGet" });
 
             Assert.Equal("cubeget", call.GetFunction());
-            Assert.Equal(new[] { "Sales, Plan", "Revenue", "Actual»Q1", "Actual" }, call.GetArguments().ConvertAll(a => a.Resolve()));
+            Assert.Equal(new[] { "Sales, Plan", "Revenue", "Actual»Q1", "Actual", "Actual", "2024", "2024", "True" },
+                call.GetArguments().ConvertAll(a => a.Resolve()));
             Assert.Null(new Expression("SUM(A1:A3)", null).FindFirstFunctionOfTypes(new[] { "CubeGet" }));
         }
 
