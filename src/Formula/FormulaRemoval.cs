@@ -1,5 +1,6 @@
 using DrateTra.Formula;
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 
@@ -46,7 +47,7 @@ namespace DrateTra.Utility
                             for (int chunkStart = USEDrowMin; chunkStart < USEDrowMin + USEDrows; chunkStart += chunkSize)
                             {
                                 Excel.Range FirstCell = worksheet.Cells[chunkStart, USEDcolMin];
-                                Excel.Range EndCell = worksheet.Cells[Math.Min(chunkStart + chunkSize, USEDrowMin + USEDrows - 1), USEDcolMin + USEDcols];
+                                Excel.Range EndCell = worksheet.Cells[Math.Min(chunkStart + chunkSize - 1, USEDrowMin + USEDrows - 1), USEDcolMin + USEDcols - 1];
                                 Excel.Range chunkRange = worksheet.Range[FirstCell, EndCell];
                                 count += StripRangeInner(worksheet.Application, chunkRange);
                             }
@@ -62,6 +63,7 @@ namespace DrateTra.Utility
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                throw;
             }
             finally
             {
@@ -91,7 +93,7 @@ namespace DrateTra.Utility
                         for (int chunkStart = USEDrowMin; chunkStart < USEDrowMin + USEDrows; chunkStart += chunkSize)
                         {
                             Excel.Range FirstCell = worksheet.Cells[chunkStart, USEDcolMin];
-                            Excel.Range EndCell = worksheet.Cells[Math.Min(chunkStart + chunkSize, USEDrowMin + USEDrows - 1), USEDcolMin + USEDcols];
+                            Excel.Range EndCell = worksheet.Cells[Math.Min(chunkStart + chunkSize - 1, USEDrowMin + USEDrows - 1), USEDcolMin + USEDcols - 1];
                             Excel.Range chunkRange = worksheet.Range[FirstCell, EndCell];
                             count += StripRangeInner(worksheet.Application, chunkRange);
                         }
@@ -187,7 +189,7 @@ namespace DrateTra.Utility
                 }
                 else
                 {
-                    arry = (object[,])v; // Should be [rows,cols]
+                    arry = (object[,])((object[,])v).Clone(); // Should be [rows,cols]
                 }
                 bool updated = false;
                 for (int cols = 0; cols < cc; cols++)
@@ -215,20 +217,22 @@ namespace DrateTra.Utility
                                 try
                                 {
                                     Expression exp = new Expression(fstring, null);
-                                    string NewFormula = GenerateNewFormula(app, address, exp, ref count);
+                                    int found = 0;
+                                    string NewFormula = GenerateNewFormula(app, address, exp, ref found);
+                                    count += found;
 
                                     if (exp.IsELROBEXFunction())
                                     {
                                         updated = true;
                                         if (Expression.IsNumeric(NewFormula))
                                         {
-                                            arry[rr, a] = double.Parse(NewFormula);
+                                            arry[rr, a] = double.Parse(NewFormula, CultureInfo.InvariantCulture);
                                         }
                                         else
                                         {
                                             if (NewFormula.StartsWith("\"") && NewFormula.EndsWith("\""))
                                             {
-                                                arry[rr, a] = NewFormula.Substring(1, NewFormula.Length - 2);
+                                                arry[rr, a] = "'" + NewFormula.Substring(1, NewFormula.Length - 2).Replace("\"\"", "\"");
                                             }
                                             else
                                             {
@@ -268,7 +272,17 @@ namespace DrateTra.Utility
                     }
                     else
                     {
-                        targetRange.Formula = arry;
+                        object[,] formulas = (object[,])v;
+                        for (int cols = 1; cols <= cc; cols++)
+                        {
+                            for (int rows = 1; rows <= rc; rows++)
+                            {
+                                if (!Equals(arry[rows, cols], formulas[rows, cols])) // Only the cells that changed, so that others are not typed again
+                                {
+                                    ((Excel.Range)targetRange[rows, cols]).Formula = arry[rows, cols];
+                                }
+                            }
+                        }
                     }
 
                 }
@@ -302,11 +316,19 @@ namespace DrateTra.Utility
                     }
                     if (result is double)
                     {
-                        str.Append($"{result}");
+                        str.Append(((double)result).ToString("R", CultureInfo.InvariantCulture));
+                    }
+                    else if (result is bool)
+                    {
+                        str.Append((bool)result ? "TRUE" : "FALSE");
+                    }
+                    else if (result is int) // An Excel error value: the cell keeps its formula
+                    {
+                        throw new Exception("Evaluation gave Excel error " + result + ": " + expression);
                     }
                     else
                     {
-                        str.Append("\"" + result + "\"");
+                        str.Append("\"" + (result + "").Replace("\"", "\"\"") + "\"");
                     }
                     count++;
 
@@ -396,7 +418,7 @@ namespace DrateTra.Utility
                 }
                 catch (Exception)
                 {
-                    return "*Error";
+                    throw;
                 }
                 finally
                 {

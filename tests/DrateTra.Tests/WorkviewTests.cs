@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using System.Windows.Forms;
 using DrateTra.Utility;
 using DrateTra.Workviews;
@@ -125,16 +127,32 @@ namespace DrateTra.Tests
         [Fact]
         public void StripWorksheetReplacesElrobexCallsByValuesAndEndsTheLiveWorkview()
         {
-            using (TestHost.Connect(out var instance))
+            using (var server = TestHost.Connect(out var instance))
             {
+                server.Data["models"][0]["cubes"][0]["cells"]["Actual|Rent|Mar"] = 200.5;
                 var sheet = Open(instance, Workview.OpenMode.Live).Worksheet;
                 sheet.Cell(7, 3).Formula = "=\"Version \"&SelectionSet(R2C2,R3C2,R4C2,\"Version\",\"Budget\")";
+                sheet.Cell(20, 1).Formula = "'00123";
+                sheet.Cell(20, 2).Formula = "=SelectionSet(\"\",\"\",\"\",\"Year\",\"2024\")";
+                sheet.Cell(20, 3).Formula = "=\"Say \"&SelectionSet(\"\",\"\",\"\",\"Version\",\"\"\"Budget\"\"\")";
+                sheet.Cell(20, 4).Formula = "=SelectionSet(\"\",\"\",\"\",\"Version\",\"\"\"Budget\"\"\")";
+                sheet.Cell(20, 5).Formula = "=CubeGet(\"Budget Planning\",\"Profit and Loss\",\"Actual\",\"Rent\",\"Mar\")&\" EUR\"";
+                sheet.Cell(20, 6).Formula = "=SelectionSet(\"\",\"\",\"\",\"Version\",NoSuchFunction())";
                 TestHost.RefreshWorkbook(instance);
                 var cubeGets = Enumerable.Range(11, 5).SelectMany(row => Enumerable.Range(2, 4).Select(column => sheet.Cell(row, column)))
                     .Where(cell => ((string)cell.Formula).StartsWith("=CubeGet(")).ToArray();
                 var refreshed = cubeGets.Select(cell => cell.Value).ToArray();
 
-                FormulaRemoval.StripWorksheet(sheet, false);
+                var culture = Thread.CurrentThread.CurrentCulture;
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    FormulaRemoval.StripWorksheet(sheet, false);
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                }
 
                 Assert.Equal("Actual", sheet.Cell(7, 2).Formula);
                 Assert.Equal("=\"Version \"&\"Budget\"", sheet.Cell(7, 3).Formula);
@@ -142,6 +160,8 @@ namespace DrateTra.Tests
                 Assert.Equal(new object[] { 1000.0, 1200.0, 1100.0, 3300.0 }, refreshed.Take(4));
                 Assert.Equal(refreshed, cubeGets.Select(cell => cell.Value ?? ""));
                 Assert.All(cubeGets, cell => Assert.DoesNotContain("CubeGet", (string)cell.Formula));
+                Assert.Equal(new object[] { "00123", "2024", "Say \"Budget\"", "\"Budget\"", "200.5 EUR" }, Enumerable.Range(1, 5).Select(column => sheet.Cell(20, column).Value));
+                Assert.Equal("=SelectionSet(\"\",\"\",\"\",\"Version\",NoSuchFunction())", sheet.Cell(20, 6).Formula);
                 Assert.Null(Manager.GetLiveWorksheet(sheet));
             }
         }
