@@ -409,7 +409,7 @@ namespace DrateTra
                                     }
                                     await Task.Delay(1000);
                                 }
-                                cancelSource.Token.ThrowIfCancellationRequested();
+                                throw new TaskCanceledException();
                             }, cancelSource.Token);
 
                             if(!cancelSource.IsCancellationRequested)

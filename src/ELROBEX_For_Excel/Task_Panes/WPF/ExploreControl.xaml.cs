@@ -548,7 +548,7 @@ namespace DrateTra.Task_Panes.WPF
 
                                         await Task.Delay(1000);
                                     }
-                                    cancelSource.Token.ThrowIfCancellationRequested();
+                                    throw new TaskCanceledException();
                                 }, cancelSource.Token).ConfigureAwait(false);
 
                                 frmWaiting.InvokeWhenRequired(form =>

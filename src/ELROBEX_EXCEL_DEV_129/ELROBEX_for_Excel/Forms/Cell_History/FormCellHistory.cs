@@ -89,7 +89,7 @@ namespace DrateTra
 
                             await Task.Delay(1000);
                         }
-                        _cancelSource.Token.ThrowIfCancellationRequested();
+                        throw new TaskCanceledException();
                     }, _cancelSource.Token);
 
                     if (!_cancelSource.IsCancellationRequested)
