@@ -46,7 +46,7 @@ namespace DrateTra {
       return XLLContainer.batch.Values.ToArray();
     }
     internal int BatchSize(string worksheetKey) {
-      return worksheetKey == null ? XLLContainer.BatchSize() : BatchAll().SelectMany(calls => calls).Count(call => call.IsOnWorksheet(worksheetKey));
+      return XLLContainer.BatchSize(worksheetKey);
     }
     internal void BatchInvalidate(string worksheetKey) {
       XLLContainer.BatchInvalidate(worksheetKey);
@@ -284,9 +284,9 @@ namespace DrateTra {
       internal static Dictionary<string, List<RemoteCall>> batch = new Dictionary<string, List<RemoteCall>>();
       private static object lockObject = new object();
 
-      internal static int BatchSize() {
+      internal static int BatchSize(string worksheetKey = null) {
         lock (lockObject) {
-          return batchList.Count;
+          return worksheetKey == null ? batchList.Count : batchList.Count(x => x != null && x.IsOnWorksheet(worksheetKey));
         }
       }
 
