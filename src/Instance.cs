@@ -25,7 +25,6 @@ using System.Security.Claims;
 
 namespace DrateTra
 {
-	//== Instance class
 	public class Instance
 	{
 		private static ElrobexAPI s_elrobexApi = null;
