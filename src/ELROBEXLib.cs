@@ -404,8 +404,7 @@ namespace DrateTra {
         ADXExcelRef reference = XLLContainer.Module.CallWorksheetFunction(ADXExcelWorksheetFunction.xlfCaller) as ADXExcelRef;
         const ADXExcelWorksheetFunction xlSheetNm = (ADXExcelWorksheetFunction)0x4005;
         string workbookAndSheet = XLLContainer.Module.CallWorksheetFunction(xlSheetNm, reference).ToString();
-        CallerAddress newAddy = new CallerAddress(workbookAndSheet, reference.RowFirst + 1, reference.ColumnFirst + 1, reference.RowLast + 1, reference.ColumnLast + 1);
-        return newAddy;
+        return new CallerAddress(workbookAndSheet, reference.RowFirst + 1, reference.ColumnFirst + 1, reference.RowLast + 1, reference.ColumnLast + 1);
       }
 
       public static string GetCallerWorksheet() {
@@ -847,8 +846,7 @@ namespace DrateTra {
         private List<object> _addresses = new List<object>();
         public List<CallerAddress> Addresses {
           get {
-            List<CallerAddress> list = _addresses.Cast<CallerAddress>().ToList();
-            return list;
+            return _addresses.Cast<CallerAddress>().ToList();
           }
           set {
             _addresses = value.Cast<object>().ToList();

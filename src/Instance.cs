@@ -803,7 +803,6 @@ namespace DrateTra
 			// Before we run the query, to ensure we do not have login issues,
 			// which is more than likely on high demand calls (this prevents the
 			// reactive login)
-			Instance active = Manager.GetActiveInstance();
 			if (!LoginIfRequired(false)) throw new Exception("Not Authenticated");
 
 			List<Elrobex.API.Tasks.IElrobexTask> tasks = new List<Elrobex.API.Tasks.IElrobexTask>();
@@ -1159,9 +1158,7 @@ namespace DrateTra
 		
 		internal DateTime BatchLastCall()
 		{
-			DateTime temp = DateTime.Now;
-			temp = batchLastCall;
-			return temp;
+			return batchLastCall;
 		}
 		private DateTime batchLastCall = DateTime.Now;
 
@@ -1211,7 +1208,6 @@ namespace DrateTra
 
 					for (int i = 0; i < mods.Count; ++i)
 					{
-						string s = mods[i].ToString();
 						Elrobex.API.Data.Model.Model m = JsonConvert.DeserializeObject<Elrobex.API.Data.Model.Model>(mods[i].ToString());
 						_models.Add(m.ID, m);
 					}

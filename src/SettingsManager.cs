@@ -202,7 +202,7 @@ namespace DrateTra
             string retval = string.Empty;
             for (int i = 0; i < chunks; i++)
             {
-                r = (Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, (int)(i + column + 1)];
+                r = (Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, i + column + 1];
                 retval += (string)r.Value;
             }
 
@@ -257,7 +257,7 @@ namespace DrateTra
                         chunk = data.Substring(c, CHUNK_SIZE);
                     }
 
-                    r = (Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, (int)(column + 1 + i)];
+                    r = (Microsoft.Office.Interop.Excel.Range)_sheet.Cells[row, column + 1 + i];
                     r.Value = chunk;
                     r.WrapText = false;
                 }

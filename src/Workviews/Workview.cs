@@ -60,7 +60,7 @@ namespace DrateTra.Workviews
             var options = JObject.Parse("{\"disable-set-instructions\":\"0\",\"expand\":[],\"overrides\":{}}");
             var executeReutrn = await Instance.ElrobexApi.Model.WorkviewExecuteExAsync(ModelID, WorkviewID, ActivityID, Titles, Definition, options, true, service)
                 .ConfigureAwait(false);
-            if (!((IElrobexTaskResponse)executeReutrn).Success)
+            if (!executeReutrn.Success)
             {
                 throw new Exception("Not successful.");
             }
@@ -135,7 +135,7 @@ namespace DrateTra.Workviews
             {
                 throw new Exception("Could not update metadata.");
             }
-            MetaData = (ElrobexTaskResponse)response;
+            MetaData = response;
         }
 
         public static async Task<Workview> Create(String modelID, String workviewID, String name, String activityID, String cubeID, Guid uniqueID = new Guid(), Control invoker = null, OpenMode mode = OpenMode.Values)
@@ -718,7 +718,6 @@ namespace DrateTra.Workviews
                                         var cellSearch      = transformedWorkview.Cells[rowAfter, row];
                                         if (cellSearch.HeaderData != null && cellSearch.HeaderData.Name == cell.CellData.Elements[point])
                                         {
-                                            int rangeCol1   = (myStartY) + row + 1;
                                             Utility.Element e = new Utility.Element(cell.CellData.Elements[point]);
                                             if (String.IsNullOrEmpty(e.Hierarchy) || e.Hierarchy == "Default")
                                                 padder.Append("R[0]C").Append(rowAfter + 1);
