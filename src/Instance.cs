@@ -271,13 +271,13 @@ namespace DrateTra
 					return true;
 				}
 
-				LoginResponse loginSuccessful = s_elrobexApi.Server.LoginAsync(username, password, null).Result;
-				if (loginSuccessful.Message == "The session is already established.")
+				LoginResponse loginTask = s_elrobexApi.Server.LoginAsync(username, password, null).Result;
+				if (loginTask.Message == "The session is already established.")
 				{
 					_isAuthed = true;
 					return true;
 				}
-				else if (loginSuccessful.TFA == 1)
+				else if (loginTask.TFA == 1)
 				{
 					string code = "";
 					using (InputBox inputBox = new InputBox("Enter Two Factor Authentication Code", "ELROBEX Instance Authentication", "", 6, "lock"))
@@ -287,11 +287,11 @@ namespace DrateTra
 
 					if (code != null && code.Length == 6)
 					{
-						loginSuccessful = s_elrobexApi.Server.LoginAsync(username, password, code).Result;
+						loginTask = s_elrobexApi.Server.LoginAsync(username, password, code).Result;
 
-						if (loginSuccessful.Success)
+						if (loginTask.Success)
 						{
-							SetRole(loginSuccessful.Role);
+							SetRole(loginTask.Role);
 							_isAuthed = true;
 							return true;
 						}
@@ -304,9 +304,9 @@ namespace DrateTra
 				}
 				else
 				{
-					if (loginSuccessful.Success)
+					if (loginTask.Success)
 					{
-						SetRole(loginSuccessful.Role);
+						SetRole(loginTask.Role);
 						_isAuthed = true;
 						return true;
 					}

@@ -596,9 +596,9 @@ namespace DrateTra
             else return false;
             var workbook = (Excel.Workbook)sheet.Parent;
             var manager = new SettingsManager(workbook);
-            var ctrl = manager.EntryGet(guid);
-            if (ctrl == null) return false;
-            if (AddinModule.CurrentInstance != null) AddinModule.CurrentInstance.ShowPivotPanel(ctrl);
+            var settings = manager.EntryGet(guid);
+            if (settings == null) return false;
+            if (AddinModule.CurrentInstance != null) AddinModule.CurrentInstance.ShowPivotPanel(settings);
             return true;
         }
     }

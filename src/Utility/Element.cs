@@ -8,7 +8,7 @@ namespace DrateTra.Utility
         /// <summary>
         /// Returns just the element name (without any hierarchy). Set when this element is used in a grid or with a dropdown.
         /// </summary>
-        public string FirstElement { get; private set; }
+        public string Name { get; private set; }
         /// <summary>
         /// Returns the element hierarchy (without the element). Set when this element is used in a grid or with a dropdown.
         /// </summary>
@@ -29,7 +29,7 @@ namespace DrateTra.Utility
                 if (element.Contains('»'))
                 {
                     var parts = element.Split('»');
-                    this.FirstElement = parts[1];
+                    this.Name = parts[1];
                     this.Hierarchy = parts[0];
                 }
             }

@@ -58,14 +58,14 @@ namespace DrateTra.Workviews
             if (instance == null) throw new Exception("Instance object is null.");
 
             var options = JObject.Parse("{\"disable-set-instructions\":\"0\",\"expand\":[],\"overrides\":{}}");
-            var executeReutrn = await Instance.ElrobexApi.Model.WorkviewExecuteExAsync(ModelID, WorkviewID, ActivityID, Titles, Definition, options, true, service)
+            var executeResponse = await Instance.ElrobexApi.Model.WorkviewExecuteExAsync(ModelID, WorkviewID, ActivityID, Titles, Definition, options, true, service)
                 .ConfigureAwait(false);
-            if (!executeReutrn.Success)
+            if (!executeResponse.Success)
             {
                 throw new Exception("Not successful.");
             }
 
-            return executeReutrn.JobID;
+            return executeResponse.JobID;
         }
 
         public static Workview CreateFromWorkviewSettings(WorkviewSettings settings)
@@ -776,7 +776,7 @@ namespace DrateTra.Workviews
                                         {
                                             PositioningData capture = Definition.Positioning.Titles[k];
                                             Utility.Element e = new Utility.Element(cell.CellData.Elements[point]);
-                                            if (capture.ID == myDimension && (capture.Element == e.FirstElement || capture.Element == e.FullElement))
+                                            if (capture.ID == myDimension && (capture.Element == e.Name || capture.Element == e.FullElement))
                                             {
                                                 padder.Append("R").Append(7 + k).Append("C2");
                                                 isFound = true;
