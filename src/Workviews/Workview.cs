@@ -793,9 +793,9 @@ namespace DrateTra.Workviews
                                         string myElemName = cell.CellData.Elements[point];
                                         if (myElemName != null)
                                         {
-                                            if (myElemName.Contains('»'))
+                                            if (myElemName.Contains(ARROWS_DELIMITER))
                                             {
-                                                var split     = myElemName.Split('»');
+                                                var split     = myElemName.Split(ARROWS_DELIMITER);
                                                 myElemName    = split[1];
                                             }
                                             padder.Append("\"").Append(myElemName.Replace("\"", "\"\"")).Append("\"");
