@@ -1,5 +1,5 @@
 // A small replacement for the FastColoredTextBox control, written for this project from the way ELROBEX uses it
-// (FormFormulaTracer and Utility/FastColoredTextBoxExtension.cs): a text box that draws its text in the colours of
+// (FormFormulaTracer and Utility/Utilities.cs): a text box that draws its text in the colours of
 // the styles set on regular-expression matches, with a line-number gutter, bracket highlighting, selection, copy,
 // plain typing unless ReadOnly, and tooltips for the hovered word. It keeps no undo history.
 using System;
