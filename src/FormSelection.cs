@@ -46,20 +46,20 @@ namespace DrateTra
 
         private void FormSelection_Load(object sender, EventArgs e)
         {            
-            string[] _evaluatedData = null;
+            string[] argumentValues = null;
             this.InvokeWhenRequired(form =>
             {
                 address = "'" + SelectedRange.Worksheet.Name + "'!" + SelectedRange.get_Address(false, false);
-                string frm = (string)SelectedRange.Formula;
-                parsed = parseFunction("selectionset", frm);
-                _evaluatedData = evaluateFunction(parsed);
+                string formula = (string)SelectedRange.Formula;
+                parsed = parseFunction("selectionset", formula);
+                argumentValues = evaluateFunction(parsed);
             });
 
-            string modelID = _evaluatedData[0];
-            string activityId = _evaluatedData[1];
-            string workviewId = _evaluatedData[2];
+            string modelID = argumentValues[0];
+            string activityId = argumentValues[1];
+            string workviewId = argumentValues[2];
 
-            _dimensionName = _evaluatedData[3];
+            _dimensionName = argumentValues[3];
             _dimensionID = instance.DimensionIDFromName(modelID, _dimensionName);
 
             using (FormAwait frmWaiting = FormAwait.Create("Requesting Selection", "Please Wait...", null))
@@ -79,11 +79,11 @@ namespace DrateTra
                         if (workviewSettings != null)
                         {
                             if (workviewSettings.Definition == null) throw new Exception("Could not get Dimension Hierarchy");
-                            if (workviewSettings.Definition.Dimensions.TryGetValue(_dimensionID, out Dimension _elrobexData))
+                            if (workviewSettings.Definition.Dimensions.TryGetValue(_dimensionID, out Dimension dimension))
                             {
-                                if (_elrobexData.Set == null || _elrobexData.Set.Length == 0) throw new Exception("Could not get Dimension Hierarchy");
-                                var Instructions = _elrobexData.Set[0].Instructions;
-                                Evaluate response = await Instance.ElrobexApi.Model.DimensionSetEvaluateAsync(modelID, _dimensionID, Instructions).ConfigureAwait(false);
+                                if (dimension.Set == null || dimension.Set.Length == 0) throw new Exception("Could not get Dimension Hierarchy");
+                                var instructions = dimension.Set[0].Instructions;
+                                Evaluate response = await Instance.ElrobexApi.Model.DimensionSetEvaluateAsync(modelID, _dimensionID, instructions).ConfigureAwait(false);
 
                                 if (!response.Success) throw new Exception("Could not get Dimension Hierarchy");
                                 if (response.Elements == null || response.Elements.Length == 0) throw new Exception("no elements");
@@ -174,35 +174,35 @@ namespace DrateTra
 
         private string[] evaluateFunction(string[] parsed)
         {
-            string[] functionTypes = new string[parsed.Length];
+            string[] values = new string[parsed.Length];
             for (int i = 0; i < parsed.Length; i++)
             {
-                functionTypes[i] = "";
+                values[i] = "";
                 try
                 {
-                    object a = ExcelApp.Evaluate("=" + parsed[i]);
-                    if (a is Excel.Range)
+                    object result = ExcelApp.Evaluate("=" + parsed[i]);
+                    if (result is Excel.Range)
                     {
-                        Excel.Range cell = (Excel.Range)a;
+                        Excel.Range cell = (Excel.Range)result;
 
-                        functionTypes[i] = Convert.ToString(cell.Value);
+                        values[i] = Convert.ToString(cell.Value);
                     }
-                    else if (a is string)
+                    else if (result is string)
                     {
-                        functionTypes[i] = (string)a;
+                        values[i] = (string)result;
                     }
-                    else if (a is double)
+                    else if (result is double)
                     {
-                        functionTypes[i] = ((double)a).ToString();
+                        values[i] = ((double)result).ToString();
                     }
                 }
                 catch (Exception)
                 {
-                    functionTypes[i] = "";
+                    values[i] = "";
                 }
 
             }
-            return functionTypes;
+            return values;
         }
 
         private string[] parseFunction(string functionName, string formula)
