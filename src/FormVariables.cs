@@ -79,7 +79,7 @@ namespace DrateTra
             }
             catch
             {
-                (this).InvokeWhenRequired((form) =>
+                this.InvokeWhenRequired((form) =>
                 {
                     MsgBox.Show("Variable could not be deleted.", "ELROBEX Variables", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 });
@@ -131,7 +131,7 @@ namespace DrateTra
                     }
                     catch (Exception)
                     {
-                        (this).InvokeWhenRequired((form) =>
+                        this.InvokeWhenRequired((form) =>
                         {
                             MsgBox.Show("Variable could not be updated.", "ELROBEX Variables", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                         });
@@ -429,7 +429,7 @@ namespace DrateTra
             }
             catch
             {
-                (this).InvokeWhenRequired((form) =>
+                this.InvokeWhenRequired((form) =>
                 {
                     MsgBox.Show("Variable could not be updated.", "ELROBEX Variables", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Error);
                 });
@@ -461,7 +461,7 @@ namespace DrateTra
             if (model == null) throw new Exception("Model doesn't exist.");
 
             var taskResponse = await Instance.ElrobexApi.Model.VariableListAsync(model.ID, true, false);
-            if (!((IElrobexTaskResponse)taskResponse).Success)
+            if (!taskResponse.Success)
             {
                 throw new Exception("Not Successful.");
             }

@@ -156,11 +156,11 @@ namespace DrateTra.Forms
 
                 if (ex.Message.ToLower() == "not authenticated")
                 {
-                    _owner.InvokeWhenRequired(new Action<FormCellHistory>((FormCellHistory form) => MsgBox.Show("Failed to authenticate with instance.", "MODLR Login Failed", MessageBoxButton.OK, MessageBoxImage.Exclamation)));
+                    _owner.InvokeWhenRequired(form => MsgBox.Show("Failed to authenticate with instance.", "MODLR Login Failed", MessageBoxButton.OK, MessageBoxImage.Exclamation));
                 }
                 else
                 {
-                    _owner.InvokeWhenRequired(new Action<FormCellHistory>((FormCellHistory form) => MsgBox.Show("There was an issue trying to get cell history.", "MODLR", MessageBoxButton.OK, MessageBoxImage.Error)));
+                    _owner.InvokeWhenRequired(form => MsgBox.Show("There was an issue trying to get cell history.", "MODLR", MessageBoxButton.OK, MessageBoxImage.Error));
                 }
             }
 
