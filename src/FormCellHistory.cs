@@ -95,13 +95,13 @@ namespace DrateTra
                     if (!_cancelSource.IsCancellationRequested)
                         this.InvokeWhenRequired(form => Present(auditResult));
                 }
-                catch (TaskCanceledException ex)
+                catch (TaskCanceledException)
                 {
                     frmWaiting.SetText("Searching History", "Cancelling...");
 
                     if (!string.IsNullOrEmpty(jobID))
                     {
-                        var result = await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobID, true).ConfigureAwait(false);
+                        await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobID, true).ConfigureAwait(false);
                     }
 
                     this.InvokeWhenRequired(form => Close());

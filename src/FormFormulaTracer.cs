@@ -321,7 +321,6 @@ namespace DrateTra
                         || desc == "link()")
                     {
                         String loc = (String)point["location"];
-                        String cubeName = (String)point["cubeName"];
                         if (loc != null)
                         {
                             initStatus = 3;
@@ -387,7 +386,6 @@ namespace DrateTra
                         || desc == "link()")
                     {
                         String loc = (String)point["location"];
-                        String cubeName = (String)point["cubeName"];
                         if (loc != null)
                         {
                             node.StateImageIndex = 3;

@@ -145,7 +145,7 @@ namespace DrateTra.Forms
                 //Ignore cancellation requests, but cancel request.
                 if (!string.IsNullOrEmpty(jobId))
                 {
-                    var response = await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobId, true, "collaborator.service").ConfigureAwait(false);
+                    await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobId, true, "collaborator.service").ConfigureAwait(false);
                 }
             }
             catch (Exception ex)
