@@ -7,7 +7,6 @@ using Elrobex.API;
 using Elrobex.API.Responses;
 using Elrobex.API.Responses.Cube.Cell;
 using DrateTra.Utility;
-using Logging = DrateTra.Utility.Logging;
 
 namespace DrateTra
 {

@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Elrobex.API.Responses.Cube.Cell;
 using DrateTra.Utility;
-using DataGrid = System.Windows.Controls.DataGrid;
 
 namespace DrateTra.Forms
 {
