@@ -7,7 +7,6 @@ using Elrobex.API;
 using Elrobex.API.Responses;
 using Elrobex.API.Responses.Cube.Cell;
 using DrateTra.Utility;
-using Logging = DrateTra.Utility.Logging;
 
 namespace DrateTra
 {
@@ -95,13 +94,13 @@ namespace DrateTra
                     if (!_cancelSource.IsCancellationRequested)
                         this.InvokeWhenRequired(form => Present(auditResult));
                 }
-                catch (TaskCanceledException ex)
+                catch (TaskCanceledException)
                 {
                     frmWaiting.SetText("Searching History", "Cancelling...");
 
                     if (!string.IsNullOrEmpty(jobID))
                     {
-                        var result = await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobID, true).ConfigureAwait(false);
+                        await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobID, true).ConfigureAwait(false);
                     }
 
                     this.InvokeWhenRequired(form => Close());

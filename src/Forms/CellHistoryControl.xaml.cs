@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Elrobex.API.Responses.Cube.Cell;
 using DrateTra.Utility;
-using DataGrid = System.Windows.Controls.DataGrid;
 
 namespace DrateTra.Forms
 {
@@ -145,7 +144,7 @@ namespace DrateTra.Forms
                 //Ignore cancellation requests, but cancel request.
                 if (!string.IsNullOrEmpty(jobId))
                 {
-                    var response = await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobId, true, "collaborator.service").ConfigureAwait(false);
+                    await Instance.ElrobexApi.Model.CubeCellAuditReturnAsync(jobId, true, "collaborator.service").ConfigureAwait(false);
                 }
             }
             catch (Exception ex)
@@ -156,11 +155,11 @@ namespace DrateTra.Forms
 
                 if (ex.Message.ToLower() == "not authenticated")
                 {
-                    _owner.InvokeWhenRequired(new Action<FormCellHistory>((FormCellHistory form) => MsgBox.Show("Failed to authenticate with instance.", "MODLR Login Failed", MessageBoxButton.OK, MessageBoxImage.Exclamation)));
+                    _owner.InvokeWhenRequired(form => MsgBox.Show("Failed to authenticate with instance.", "MODLR Login Failed", MessageBoxButton.OK, MessageBoxImage.Exclamation));
                 }
                 else
                 {
-                    _owner.InvokeWhenRequired(new Action<FormCellHistory>((FormCellHistory form) => MsgBox.Show("There was an issue trying to get cell history.", "MODLR", MessageBoxButton.OK, MessageBoxImage.Error)));
+                    _owner.InvokeWhenRequired(form => MsgBox.Show("There was an issue trying to get cell history.", "MODLR", MessageBoxButton.OK, MessageBoxImage.Error));
                 }
             }
 
