@@ -76,8 +76,8 @@ namespace DrateTra
             this.Controls.Add(this.buttonCancel);
             this.Name = "adxExcelTaskPaneExplore";
             this.Text = "ELROBEX Explorer";
-            this.Activated += new System.EventHandler(this.adxExcelTaskPaneLogin_Activated);
-            this.Load += new System.EventHandler(this.adxExcelTaskPaneLogin_Load);
+            this.Activated += new System.EventHandler(this.adxExcelTaskPaneExplore_Activated);
+            this.Load += new System.EventHandler(this.adxExcelTaskPaneExplore_Load);
             this.Shown += new System.EventHandler(this.adxExcelTaskPaneExplore_Shown);
             ((System.ComponentModel.ISupportInitialize)(this.pictureBox1)).EndInit();
             this.ResumeLayout(false);

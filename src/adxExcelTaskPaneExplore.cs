@@ -38,7 +38,7 @@ namespace DrateTra
 
 		public void SetParent(AddinModule mod) { module = mod; }
 
-        private void adxExcelTaskPaneLogin_Load(object sender, EventArgs e)
+        private void adxExcelTaskPaneExplore_Load(object sender, EventArgs e)
         {
             BackColor = System.Drawing.Color.FromArgb(255, 30, 36, 66);
         }
@@ -58,7 +58,7 @@ namespace DrateTra
             }
             return "";
         }
-        private void adxExcelTaskPaneLogin_Activated(object sender, EventArgs e)
+        private void adxExcelTaskPaneExplore_Activated(object sender, EventArgs e)
         {
             BackColor = System.Drawing.Color.FromArgb(255, 30, 36, 66);
             if (Manager.IsAuthenticated())

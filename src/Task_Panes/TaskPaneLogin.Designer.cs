@@ -27,8 +27,8 @@ namespace DrateTra.Task_Panes
             this.Controls.Add(this.elementHost);
             this.Name = "TaskPaneLogin";
             this.Text = "ELROBEX Login";
-            this.Activated += new System.EventHandler(this.adxExcelTaskPaneLogin_Activated);
-            this.Load += new System.EventHandler(this.adxExcelTaskPaneLogin_Load);
+            this.Activated += new System.EventHandler(this.TaskPaneLogin_Activated);
+            this.Load += new System.EventHandler(this.TaskPaneLogin_Load);
             this.ResumeLayout(false);
         }
     }

@@ -39,31 +39,31 @@ namespace DrateTra.Task_Panes
             }
 
 
-            this.ADXBeforeCellEdit += new AddinExpress.XL.ADXBeforeCellEditEventHandler(AdxExcelTaskPaneLogin_ADXBeforeCellEdit);
-            this.ADXAfterCellEdit += new AddinExpress.XL.ADXAfterCellEditEventHandler(AdxExcelTaskPaneLogin_ADXAfterCellEdit);
+            this.ADXBeforeCellEdit += new AddinExpress.XL.ADXBeforeCellEditEventHandler(TaskPaneLogin_ADXBeforeCellEdit);
+            this.ADXAfterCellEdit += new AddinExpress.XL.ADXAfterCellEditEventHandler(TaskPaneLogin_ADXAfterCellEdit);
             s_Form = this;
             Width = 295; // Needed to enable scroll on small screens if necessary.
         }
 
-        private void AdxExcelTaskPaneLogin_ADXAfterCellEdit(object sender, AddinExpress.XL.ADXAfterCellEditEventArgs e)
+        private void TaskPaneLogin_ADXAfterCellEdit(object sender, AddinExpress.XL.ADXAfterCellEditEventArgs e)
         {
             var control = (LoginControl)elementHost.Child;
             control.AfterCellEdit();
         }
 
-        private void AdxExcelTaskPaneLogin_ADXBeforeCellEdit(object sender, AddinExpress.XL.ADXBeforeCellEditEventArgs e)
+        private void TaskPaneLogin_ADXBeforeCellEdit(object sender, AddinExpress.XL.ADXBeforeCellEditEventArgs e)
         {
             var control = (LoginControl)elementHost.Child;
             control.BeforeCellEdit();
         }
 
-        private void adxExcelTaskPaneLogin_Activated(object sender, EventArgs e)
+        private void TaskPaneLogin_Activated(object sender, EventArgs e)
         {
             var control = (LoginControl)elementHost.Child;
             control.OnActivated();
         }
 
-        private void adxExcelTaskPaneLogin_Load(object sender, EventArgs e)
+        private void TaskPaneLogin_Load(object sender, EventArgs e)
         {
             var control = (LoginControl)elementHost.Child;
             control.OnLoad();
