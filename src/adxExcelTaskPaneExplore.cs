@@ -305,25 +305,25 @@ namespace DrateTra
             Excel.Range c = null;
             // Metadata will go here
             c = (Excel.Range)worksheet.Cells[1, 1];
-            c.Value = (object)"Model ID:";
+            c.Value = "Model ID:";
             c = (Excel.Range)worksheet.Cells[1, 2];
-            c.Value = (object)modelId;
+            c.Value = modelId;
             c.EntireRow.Hidden = true;
             c = (Excel.Range)worksheet.Cells[2, 1];
-            c.Value = (object)"App ID:";
+            c.Value = "App ID:";
             c = (Excel.Range)worksheet.Cells[2, 2];
-            c.Value = (object)activityId;
+            c.Value = activityId;
             c.EntireRow.Hidden = true;
             c = (Excel.Range)worksheet.Cells[3, 1];
-            c.Value = (object)"Workview ID:";
+            c.Value = "Workview ID:";
             c = (Excel.Range)worksheet.Cells[3, 2];
-            c.Value = (object)workviewId;
+            c.Value = workviewId;
             c.EntireRow.Hidden = true;
             c = (Excel.Range)worksheet.Cells[4, 1];
-            c.Value = (object)"Workview:";
+            c.Value = "Workview:";
             c.EntireColumn.AutoFit();
             c = (Excel.Range)worksheet.Cells[4, 2];
-            c.Value = (object)workviewName;
+            c.Value = workviewName;
             //
             // Print out title information
             //
@@ -342,15 +342,15 @@ namespace DrateTra
                     if (title.GetDimensionId().Equals(dimId))
                     {
                         c = (Excel.Range)worksheet.Cells[y, 1];
-                        c.Value = (object)(title.GetDimensionName() + ":");
+                        c.Value = title.GetDimensionName() + ":";
                         c = (Excel.Range)worksheet.Cells[y, 2];
                         if (createSlice)
                         {
-                            c.Value = (object)title.GetSelection();
+                            c.Value = title.GetSelection();
                         }
                         else
                         {
-                            c.FormulaR1C1 = (object)("=SelectionSet(R1C2,R2C2,R3C2,\"" + title.GetDimensionName()?.Replace("\"", "\"\"") + "\",\"" + title.GetSelection()?.Replace("\"", "\"\"") + "\")");
+                            c.FormulaR1C1 = "=SelectionSet(R1C2,R2C2,R3C2,\"" + title.GetDimensionName()?.Replace("\"", "\"\"") + "\",\"" + title.GetSelection()?.Replace("\"", "\"\"") + "\")";
                         }
                         y++;
                     }
@@ -426,22 +426,22 @@ namespace DrateTra
                         if (isSpacer)
                         {
                             c = (Excel.Range)worksheet.Cells[y, x];
-                            c.EntireColumn.ColumnWidth = (object)3;
+                            c.EntireColumn.ColumnWidth = 3;
                         }
                         else
                         {
                             c = (Excel.Range)worksheet.Cells[y, x];
                             if (memberName != null)
                             {
-                                c.Value = (object)("'" + memberName);
-                                c.IndentLevel = (object)memberLevel;
-                                c.Interior.Color = (object)btextcolor;
-                                c.Font.Color = (object)wcolor;
-                                c.EntireColumn.ColumnWidth = (object)13;
+                                c.Value = "'" + memberName;
+                                c.IndentLevel = memberLevel;
+                                c.Interior.Color = btextcolor;
+                                c.Font.Color = wcolor;
+                                c.EntireColumn.ColumnWidth = 13;
                             }
                             else
                             {
-                                c.EntireColumn.ColumnWidth = (object)3;
+                                c.EntireColumn.ColumnWidth = 3;
                             }
                         }
                         x++;
@@ -519,10 +519,10 @@ namespace DrateTra
                             c = (Excel.Range)worksheet.Cells[y, x];
                             if (memberName != null)
                             {
-                                c.Value = (object)("'" + memberName);
-                                c.IndentLevel = (object)memberLevel;
-                                c.Interior.Color = (object)btextcolor;
-                                c.Font.Color = (object)wcolor;
+                                c.Value = "'" + memberName;
+                                c.IndentLevel = memberLevel;
+                                c.Interior.Color = btextcolor;
+                                c.Font.Color = wcolor;
                             }
                         }
                         y++;
@@ -584,10 +584,10 @@ namespace DrateTra
                                 outputValue = number;
                                 if (createSlice)
                                 {
-                                    c.Value = (object)number;
+                                    c.Value = number;
                                     if (valueType.Equals("consolidation"))
                                     {
-                                        c.Interior.Color = (object)consolidation;
+                                        c.Interior.Color = consolidation;
                                     }
                                 }
                                 c.NumberFormat = Manager.ConvertNumberFormat(format);
@@ -595,12 +595,12 @@ namespace DrateTra
                             else if (valueType.Equals("string"))
                             {
                                 string sp = (string)value["string"];
-                                if (createSlice) c.Value = (object)sp;
+                                if (createSlice) c.Value = sp;
                                 outputValue = sp;
                             }
                             else
                             {
-                                if (createSlice) c.Value = (object)"";
+                                if (createSlice) c.Value = "";
                             }
                             if (valueType.Equals("string") || valueType.Equals("consolidation") || valueType.Equals("number"))
                             {
@@ -788,7 +788,7 @@ namespace DrateTra
                         else
                         {
                             c = (Excel.Range)worksheet.Cells[y, x];
-                            if (createSlice) c.Value = (object)"";
+                            if (createSlice) c.Value = "";
                         }
                     }
                 }
