@@ -607,7 +607,7 @@ namespace DrateTra
                                 if (!createSlice)
                                 {
                                     string cubeGetter = "";
-                                    char replacementChar = '»';
+                                    char replacementChar = Workviews.Workview.ARROWS_DELIMITER;
                                     for (int fyi = 0; fyi < elements.Count; fyi++)
                                     {
                                         cubeGetter += ",";
