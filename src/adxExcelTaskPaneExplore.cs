@@ -608,22 +608,22 @@ namespace DrateTra
                                 {
                                     string cubeGetter = "";
                                     char replacementChar = Workviews.Workview.ARROWS_DELIMITER;
-                                    for (int fyi = 0; fyi < elements.Count; fyi++)
+                                    for (int dimIndex = 0; dimIndex < elements.Count; dimIndex++)
                                     {
                                         cubeGetter += ",";
                                         bool found = false;
-                                        string dim = (string)dimnames[fyi];
+                                        string dim = (string)dimnames[dimIndex];
                                         if (external)
                                         {
-                                            JObject refX = (JObject)task["references"];
-                                            if (refX != null)
+                                            JObject references = (JObject)task["references"];
+                                            if (references != null)
                                             {
-                                                JArray refXX = (JArray)refX[ncName];
-                                                if (refXX != null)
+                                                JArray referencedDims = (JArray)references[ncName];
+                                                if (referencedDims != null)
                                                 {
-                                                    if (fyi >= 0 && fyi < refXX.Count)
+                                                    if (dimIndex >= 0 && dimIndex < referencedDims.Count)
                                                     {
-                                                        dim = (string)refXX[fyi];
+                                                        dim = (string)referencedDims[dimIndex];
                                                     }
                                                 }
                                             }
@@ -636,19 +636,19 @@ namespace DrateTra
                                             {
                                                 if (id.Equals(dim) && !dimensionsVisible[dim])
                                                 {
-                                                    int xxr = (int)column["position"];
-                                                    Element ele = new Element((string)elements[fyi]);
+                                                    int headerRow = (int)column["position"];
+                                                    Element ele = new Element((string)elements[dimIndex]);
                                                     if (!string.IsNullOrEmpty(ele.Hierarchy))
                                                     {
                                                         if (ele.Hierarchy.Equals("Default"))
                                                         {
                                                             if (useR1C1)
                                                             {
-                                                                cubeGetter += "R" + xxr + "C";
+                                                                cubeGetter += "R" + headerRow + "C";
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                                cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + headerRow;
                                                             }
                                                         }
                                                         else
@@ -656,11 +656,11 @@ namespace DrateTra
                                                             // Needs to be deconstructed into parts for r1c1 peice
                                                             if (useR1C1)
                                                             {
-                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&R" + xxr + "C";
+                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&R" + headerRow + "C";
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&" + Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&" + Utilities.GetExcelColumnName(firstColumnX) + "$" + headerRow;
                                                             }
                                                         }
                                                     }
@@ -668,11 +668,11 @@ namespace DrateTra
                                                     {
                                                         if (useR1C1)
                                                         {
-                                                            cubeGetter += "R" + xxr + "C";
+                                                            cubeGetter += "R" + headerRow + "C";
                                                         }
                                                         else
                                                         {
-                                                            cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                            cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + headerRow;
                                                         }
                                                     }
                                                     found = true;
@@ -689,19 +689,19 @@ namespace DrateTra
                                                 {
                                                     if (id.Equals(dim) && !dimensionsVisible[dim])
                                                     {
-                                                        int yyc = (int)rowObj["position"];
-                                                        Element ele = new Element((string)elements[fyi]);
+                                                        int headerColumn = (int)rowObj["position"];
+                                                        Element ele = new Element((string)elements[dimIndex]);
                                                         if (!string.IsNullOrEmpty(ele.Hierarchy))
                                                         {
                                                             if (ele.Hierarchy.Equals("Default"))
                                                             {
                                                                 if (useR1C1)
                                                                 {
-                                                                    cubeGetter += "RC" + (firstRowY - (firstRowY - yyc));
+                                                                    cubeGetter += "RC" + (firstRowY - (firstRowY - headerColumn));
                                                                 }
                                                                 else
                                                                 {
-                                                                    cubeGetter += "$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
+                                                                    cubeGetter += "$" + Utilities.GetExcelColumnName(headerColumn) + firstRowY;
                                                                 }
                                                             }
                                                             else
@@ -709,11 +709,11 @@ namespace DrateTra
                                                                 // Needs to be deconstructed into parts for r1c1 peice
                                                                 if (useR1C1)
                                                                 {
-                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&RC" + (firstRowY - (firstRowY - yyc));
+                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&RC" + (firstRowY - (firstRowY - headerColumn));
                                                                 }
                                                                 else
                                                                 {
-                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
+                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&$" + Utilities.GetExcelColumnName(headerColumn) + firstRowY;
                                                                 }
                                                             }
                                                         }
@@ -721,11 +721,11 @@ namespace DrateTra
                                                         {
                                                             if (useR1C1)
                                                             {
-                                                                cubeGetter += "RC" + (firstRowY - (firstRowY - yyc));
+                                                                cubeGetter += "RC" + (firstRowY - (firstRowY - headerColumn));
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += "$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
+                                                                cubeGetter += "$" + Utilities.GetExcelColumnName(headerColumn) + firstRowY;
                                                             }
                                                         }
                                                         found = true;
@@ -759,17 +759,17 @@ namespace DrateTra
                                         }
                                         if (!found)
                                         {
-                                            string elv = (string)elements[fyi];
-                                            if (elv != null)
+                                            string elementName = (string)elements[dimIndex];
+                                            if (elementName != null)
                                             {
-                                                if (elv.Contains(replacementChar.ToString()))
+                                                if (elementName.Contains(replacementChar.ToString()))
                                                 {
-                                                    string[] elvy = elv.Split(replacementChar);
+                                                    string[] parts = elementName.Split(replacementChar);
                                                     // Use second part only
-                                                    elv = elvy[1];
+                                                    elementName = parts[1];
                                                 }
                                             }
-                                            cubeGetter += "\"" + elv?.Replace("\"", "\"\"") + "\"";
+                                            cubeGetter += "\"" + elementName?.Replace("\"", "\"\"") + "\"";
                                             found = false;
                                         }
                                     }
