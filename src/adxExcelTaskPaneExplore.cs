@@ -95,16 +95,14 @@ namespace DrateTra
             {
                 if (type.Contains("workview:"))
                 {
-                    // Trace Out
-                    string[] traceout = ((string)node.Parent.Tag).Split(':');
-                    // Trace In
-                    string[] tracein = type.Split(':');
-                    string modelid = tracein[1];
-                    string activityid = tracein[2];
+                    string[] parentTagParts = ((string)node.Parent.Tag).Split(':');
+                    string[] tagParts = type.Split(':');
+                    string modelid = tagParts[1];
+                    string activityid = tagParts[2];
                     if (activityid.Equals("")) activityid = null;
-                    string cubeName = tracein[3];
-                    string workviewid = tracein[4];
-                    string wn = node.Text;
+                    string cubeId = tagParts[3];
+                    string workviewid = tagParts[4];
+                    string workviewName = node.Text;
                     Instance i = Manager.GetActiveInstance();
                     JObject q = new JObject();
                     JArray tasks = new JArray();
@@ -144,7 +142,7 @@ namespace DrateTra
                                     WorkviewTitle title = new WorkviewTitle(titleId, dimension, elements.ToArray(), elements[0]);
                                     titlesList.Add(title);
                                 }
-                                this.ExportWorkview(task, modelid, activityid, cubeName, wn, workviewid, titlesList);
+                                this.ExportWorkview(task, modelid, activityid, cubeId, workviewName, workviewid, titlesList);
                                 break;
                             case "0":
                             default:
