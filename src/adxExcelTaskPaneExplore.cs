@@ -297,9 +297,9 @@ namespace DrateTra
             int btextcolor = ColorTranslator.ToOle(Color.FromArgb(33, 36, 66));
             int wcolor = ColorTranslator.ToOle(Color.FromArgb(244, 244, 244));
             int consolidation = ColorTranslator.ToOle(Color.FromArgb(230, 230, 230));
-            string wwname = Manager.MakeWorksheetNameSafe(workviewName);
-            string workviewname = Manager.FindUnusedName(worksheets, wwname);
-            worksheet.Name = workviewname;
+            string safeName = Manager.MakeWorksheetNameSafe(workviewName);
+            string sheetName = Manager.FindUnusedName(worksheets, safeName);
+            worksheet.Name = sheetName;
             Excel.Range c = null;
             // Metadata will go here
             c = (Excel.Range)worksheet.Cells[1, 1];
@@ -793,11 +793,11 @@ namespace DrateTra
             }
             if (!createSlice)
             {
-                Excel.Range Cell = worksheet.Cells;
-                Excel.Range rg1 = Cell[firstRowY, firstColumnX] as Excel.Range;
-                Excel.Range rg2 = Cell[(firstRowY + rowsX.Count) - 1, (firstColumnX + columns.Count) - 1] as Excel.Range;
-                Excel.Range Rg = worksheet.get_Range(rg1, rg2);
-                Rg.FormulaR1C1 = formulas;
+                Excel.Range cells = worksheet.Cells;
+                Excel.Range topLeft = cells[firstRowY, firstColumnX] as Excel.Range;
+                Excel.Range bottomRight = cells[(firstRowY + rowsX.Count) - 1, (firstColumnX + columns.Count) - 1] as Excel.Range;
+                Excel.Range range = worksheet.get_Range(topLeft, bottomRight);
+                range.FormulaR1C1 = formulas;
             }
         }
 
