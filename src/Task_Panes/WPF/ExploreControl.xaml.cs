@@ -213,10 +213,10 @@ namespace DrateTra.Task_Panes.WPF
                                     Name = "Cubes",
                                     Icon = (BitmapImage)FindResource("ImageCubes")
                                 };
-                                foreach (var modelCubesArray in cubesArray)
+                                foreach (var cubeToken in cubesArray)
                                 {
-                                    if (!(modelCubesArray is JObject modelCubesObj)) continue;
-                                    if (!modelCubesObj.TryGetValue("name", out var nameToken)) continue;
+                                    if (!(cubeToken is JObject cubeObj)) continue;
+                                    if (!cubeObj.TryGetValue("name", out var nameToken)) continue;
                                     var cubeName = (string)nameToken;
 
                                     var cubeItem = new ExplorerTreeViewItemViewModel()
@@ -225,7 +225,7 @@ namespace DrateTra.Task_Panes.WPF
                                         Icon = (BitmapImage)FindResource("ImageCube")
                                     };
 
-                                    if (modelCubesObj.TryGetValue("dimensions", out var dimToken) &&
+                                    if (cubeObj.TryGetValue("dimensions", out var dimToken) &&
                                         dimToken is JArray dimArray)
                                         foreach (var dimItem in dimArray)
                                         {
