@@ -515,7 +515,7 @@ namespace DrateTra.Task_Panes.WPF
                                         var response =
                                             await Instance.ElrobexApi.Model.WorkviewExecuteReturnAsync(jobID, false,
                                                 instance.WorkviewService).ConfigureAwait(false);
-                                        if (!((Elrobex.API.Responses.IElrobexTaskResponse)response).Success) throw new Exception("Job does not exist");
+                                        if (!response.Success) throw new Exception("Job does not exist");
                                         switch (response.Job.Status)
                                         {
                                             case "aborted":
