@@ -101,10 +101,10 @@ namespace DrateTra.Forms
             }
             catch (Exception ex)
             {
-                _owner.InvokeWhenRequired(new Action<FormDimension>((FormDimension frm) => {
+                _owner.InvokeWhenRequired(frm => {
                     Logging.GetDefaultInstance().Error("Dimension View", "LoadHierarchies", ex.Message);
                     MsgBox.Show("Failed to load dimension.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
-                }));
+                });
                 DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
             }
         }
@@ -126,10 +126,10 @@ namespace DrateTra.Forms
                     }
                     catch (Exception ex)
                     {
-                        _owner.InvokeWhenRequired(new Action<FormDimension>((FormDimension frm) => {
+                        _owner.InvokeWhenRequired(frm => {
                             Logging.GetDefaultInstance().Error("Dimension View", "LoadElements", ex.Message);
                             MsgBox.Show("Failed to load elements.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
-                        }));
+                        });
                         DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
                     }
                 }
@@ -153,10 +153,10 @@ namespace DrateTra.Forms
                     }
                     catch (Exception ex)
                     {
-                        _owner.InvokeWhenRequired(new Action<FormDimension>((FormDimension frm) => {
+                        _owner.InvokeWhenRequired(frm => {
                             Logging.GetDefaultInstance().Error("Dimension View", "LoadElements", ex.Message);
                             MsgBox.Show("Failed to load elements.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
-                        }));
+                        });
                         DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
                     }
                 }

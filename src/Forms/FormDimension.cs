@@ -45,9 +45,9 @@ namespace DrateTra.Forms
 
         internal void CloseClick()
         {
-            this.InvokeWhenRequired(new Action<FormDimension>((FormDimension frm) => {
+            this.InvokeWhenRequired(frm => {
                 frm.Close();
-            }));
+            });
         }
 
         protected override void Dispose(bool disposing)
