@@ -166,9 +166,9 @@ namespace DrateTra.Forms
         private async Task LoadElements()
         {
             Alias alias = _aliasCollection.FirstOrDefault(x => x.Id == _selectedAlias);
-            Element[] dims = await Elrobex.API.v1.Requests.Models.DimensionRoutes.GetElementsFlat(Instance.ElrobexApi, _modelId, _dimensionId, _selectedHierarchy, alias == null ? null : string.IsNullOrEmpty(alias.Id) ? null : alias.Name);
+            Element[] elements = await Elrobex.API.v1.Requests.Models.DimensionRoutes.GetElementsFlat(Instance.ElrobexApi, _modelId, _dimensionId, _selectedHierarchy, alias == null ? null : string.IsNullOrEmpty(alias.Id) ? null : alias.Name);
 
-            var tree = dims.Select(x => new DrateTra.Forms.Set_Editor.ElementTree.RawDataItem()
+            var rawItems = elements.Select(x => new DrateTra.Forms.Set_Editor.ElementTree.RawDataItem()
             {
                 Depth = x.Depth,
                 Name = x.Name,
@@ -178,7 +178,7 @@ namespace DrateTra.Forms
             }).ToList();
 
             DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => {
-                var t = DrateTra.Forms.Set_Editor.ElementTree.ElementTree.BuildTree(tree);
+                var t = DrateTra.Forms.Set_Editor.ElementTree.ElementTree.BuildTree(rawItems);
                 elementTree.TreeData = t;
             });
         }
