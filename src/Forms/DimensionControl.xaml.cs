@@ -178,8 +178,7 @@ namespace DrateTra.Forms
             }).ToList();
 
             DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => {
-                var t = DrateTra.Forms.Set_Editor.ElementTree.ElementTree.BuildTree(rawItems);
-                elementTree.TreeData = t;
+                elementTree.TreeData = DrateTra.Forms.Set_Editor.ElementTree.ElementTree.BuildTree(rawItems);
             });
         }
     }
