@@ -101,10 +101,10 @@ namespace DrateTra.Forms
             }
             catch (Exception ex)
             {
-                _owner.InvokeWhenRequired(new Action<FormDimension>((FormDimension frm) => {
+                _owner.InvokeWhenRequired(frm => {
                     Logging.GetDefaultInstance().Error("Dimension View", "LoadHierarchies", ex.Message);
                     MsgBox.Show("Failed to load dimension.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
-                }));
+                });
                 DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
             }
         }
@@ -126,10 +126,10 @@ namespace DrateTra.Forms
                     }
                     catch (Exception ex)
                     {
-                        _owner.InvokeWhenRequired(new Action<FormDimension>((FormDimension frm) => {
+                        _owner.InvokeWhenRequired(frm => {
                             Logging.GetDefaultInstance().Error("Dimension View", "LoadElements", ex.Message);
                             MsgBox.Show("Failed to load elements.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
-                        }));
+                        });
                         DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
                     }
                 }
@@ -153,10 +153,10 @@ namespace DrateTra.Forms
                     }
                     catch (Exception ex)
                     {
-                        _owner.InvokeWhenRequired(new Action<FormDimension>((FormDimension frm) => {
+                        _owner.InvokeWhenRequired(frm => {
                             Logging.GetDefaultInstance().Error("Dimension View", "LoadElements", ex.Message);
                             MsgBox.Show("Failed to load elements.", "MODLR For Excel", MessageBoxButton.OK, MessageBoxImage.Error);
-                        }));
+                        });
                         DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => { this.IsEnabled = true; });
                     }
                 }
@@ -166,9 +166,9 @@ namespace DrateTra.Forms
         private async Task LoadElements()
         {
             Alias alias = _aliasCollection.FirstOrDefault(x => x.Id == _selectedAlias);
-            Element[] dims = await Elrobex.API.v1.Requests.Models.DimensionRoutes.GetElementsFlat(Instance.ElrobexApi, _modelId, _dimensionId, _selectedHierarchy, alias == null ? null : string.IsNullOrEmpty(alias.Id) ? null : alias.Name);
+            Element[] elements = await Elrobex.API.v1.Requests.Models.DimensionRoutes.GetElementsFlat(Instance.ElrobexApi, _modelId, _dimensionId, _selectedHierarchy, alias == null ? null : string.IsNullOrEmpty(alias.Id) ? null : alias.Name);
 
-            var tree = dims.Select(x => new DrateTra.Forms.Set_Editor.ElementTree.RawDataItem()
+            var rawItems = elements.Select(x => new DrateTra.Forms.Set_Editor.ElementTree.RawDataItem()
             {
                 Depth = x.Depth,
                 Name = x.Name,
@@ -178,8 +178,7 @@ namespace DrateTra.Forms
             }).ToList();
 
             DrateTra.Task_Panes.WPF.Utilities.Utilities.InvokeOnDispatcher(this, () => {
-                var t = DrateTra.Forms.Set_Editor.ElementTree.ElementTree.BuildTree(tree);
-                elementTree.TreeData = t;
+                elementTree.TreeData = DrateTra.Forms.Set_Editor.ElementTree.ElementTree.BuildTree(rawItems);
             });
         }
     }

@@ -38,7 +38,7 @@ namespace DrateTra
 
 		public void SetParent(AddinModule mod) { module = mod; }
 
-        private void adxExcelTaskPaneLogin_Load(object sender, EventArgs e)
+        private void adxExcelTaskPaneExplore_Load(object sender, EventArgs e)
         {
             BackColor = System.Drawing.Color.FromArgb(255, 30, 36, 66);
         }
@@ -58,7 +58,7 @@ namespace DrateTra
             }
             return "";
         }
-        private void adxExcelTaskPaneLogin_Activated(object sender, EventArgs e)
+        private void adxExcelTaskPaneExplore_Activated(object sender, EventArgs e)
         {
             BackColor = System.Drawing.Color.FromArgb(255, 30, 36, 66);
             if (Manager.IsAuthenticated())
@@ -95,16 +95,14 @@ namespace DrateTra
             {
                 if (type.Contains("workview:"))
                 {
-                    // Trace Out
-                    string[] traceout = ((string)node.Parent.Tag).Split(':');
-                    // Trace In
-                    string[] tracein = type.Split(':');
-                    string modelid = tracein[1];
-                    string activityid = tracein[2];
+                    string[] parentTagParts = ((string)node.Parent.Tag).Split(':');
+                    string[] tagParts = type.Split(':');
+                    string modelid = tagParts[1];
+                    string activityid = tagParts[2];
                     if (activityid.Equals("")) activityid = null;
-                    string cubeName = tracein[3];
-                    string workviewid = tracein[4];
-                    string wn = node.Text;
+                    string cubeId = tagParts[3];
+                    string workviewid = tagParts[4];
+                    string workviewName = node.Text;
                     Instance i = Manager.GetActiveInstance();
                     JObject q = new JObject();
                     JArray tasks = new JArray();
@@ -144,7 +142,7 @@ namespace DrateTra
                                     WorkviewTitle title = new WorkviewTitle(titleId, dimension, elements.ToArray(), elements[0]);
                                     titlesList.Add(title);
                                 }
-                                this.ExportWorkview(task, modelid, activityid, cubeName, wn, workviewid, titlesList);
+                                this.ExportWorkview(task, modelid, activityid, cubeId, workviewName, workviewid, titlesList);
                                 break;
                             case "0":
                             default:
@@ -299,31 +297,31 @@ namespace DrateTra
             int btextcolor = ColorTranslator.ToOle(Color.FromArgb(33, 36, 66));
             int wcolor = ColorTranslator.ToOle(Color.FromArgb(244, 244, 244));
             int consolidation = ColorTranslator.ToOle(Color.FromArgb(230, 230, 230));
-            string wwname = Manager.MakeWorksheetNameSafe(workviewName);
-            string workviewname = Manager.FindUnusedName(worksheets, wwname);
-            worksheet.Name = workviewname;
+            string safeName = Manager.MakeWorksheetNameSafe(workviewName);
+            string sheetName = Manager.FindUnusedName(worksheets, safeName);
+            worksheet.Name = sheetName;
             Excel.Range c = null;
             // Metadata will go here
             c = (Excel.Range)worksheet.Cells[1, 1];
-            c.Value = (object)"Model ID:";
+            c.Value = "Model ID:";
             c = (Excel.Range)worksheet.Cells[1, 2];
-            c.Value = (object)modelId;
+            c.Value = modelId;
             c.EntireRow.Hidden = true;
             c = (Excel.Range)worksheet.Cells[2, 1];
-            c.Value = (object)"App ID:";
+            c.Value = "App ID:";
             c = (Excel.Range)worksheet.Cells[2, 2];
-            c.Value = (object)activityId;
+            c.Value = activityId;
             c.EntireRow.Hidden = true;
             c = (Excel.Range)worksheet.Cells[3, 1];
-            c.Value = (object)"Workview ID:";
+            c.Value = "Workview ID:";
             c = (Excel.Range)worksheet.Cells[3, 2];
-            c.Value = (object)workviewId;
+            c.Value = workviewId;
             c.EntireRow.Hidden = true;
             c = (Excel.Range)worksheet.Cells[4, 1];
-            c.Value = (object)"Workview:";
+            c.Value = "Workview:";
             c.EntireColumn.AutoFit();
             c = (Excel.Range)worksheet.Cells[4, 2];
-            c.Value = (object)workviewName;
+            c.Value = workviewName;
             //
             // Print out title information
             //
@@ -342,15 +340,15 @@ namespace DrateTra
                     if (title.GetDimensionId().Equals(dimId))
                     {
                         c = (Excel.Range)worksheet.Cells[y, 1];
-                        c.Value = (object)(title.GetDimensionName() + ":");
+                        c.Value = title.GetDimensionName() + ":";
                         c = (Excel.Range)worksheet.Cells[y, 2];
                         if (createSlice)
                         {
-                            c.Value = (object)title.GetSelection();
+                            c.Value = title.GetSelection();
                         }
                         else
                         {
-                            c.FormulaR1C1 = (object)("=SelectionSet(R1C2,R2C2,R3C2,\"" + title.GetDimensionName()?.Replace("\"", "\"\"") + "\",\"" + title.GetSelection()?.Replace("\"", "\"\"") + "\")");
+                            c.FormulaR1C1 = "=SelectionSet(R1C2,R2C2,R3C2,\"" + title.GetDimensionName()?.Replace("\"", "\"\"") + "\",\"" + title.GetSelection()?.Replace("\"", "\"\"") + "\")";
                         }
                         y++;
                     }
@@ -426,22 +424,22 @@ namespace DrateTra
                         if (isSpacer)
                         {
                             c = (Excel.Range)worksheet.Cells[y, x];
-                            c.EntireColumn.ColumnWidth = (object)3;
+                            c.EntireColumn.ColumnWidth = 3;
                         }
                         else
                         {
                             c = (Excel.Range)worksheet.Cells[y, x];
                             if (memberName != null)
                             {
-                                c.Value = (object)("'" + memberName);
-                                c.IndentLevel = (object)memberLevel;
-                                c.Interior.Color = (object)btextcolor;
-                                c.Font.Color = (object)wcolor;
-                                c.EntireColumn.ColumnWidth = (object)13;
+                                c.Value = "'" + memberName;
+                                c.IndentLevel = memberLevel;
+                                c.Interior.Color = btextcolor;
+                                c.Font.Color = wcolor;
+                                c.EntireColumn.ColumnWidth = 13;
                             }
                             else
                             {
-                                c.EntireColumn.ColumnWidth = (object)3;
+                                c.EntireColumn.ColumnWidth = 3;
                             }
                         }
                         x++;
@@ -519,10 +517,10 @@ namespace DrateTra
                             c = (Excel.Range)worksheet.Cells[y, x];
                             if (memberName != null)
                             {
-                                c.Value = (object)("'" + memberName);
-                                c.IndentLevel = (object)memberLevel;
-                                c.Interior.Color = (object)btextcolor;
-                                c.Font.Color = (object)wcolor;
+                                c.Value = "'" + memberName;
+                                c.IndentLevel = memberLevel;
+                                c.Interior.Color = btextcolor;
+                                c.Font.Color = wcolor;
                             }
                         }
                         y++;
@@ -584,10 +582,10 @@ namespace DrateTra
                                 outputValue = number;
                                 if (createSlice)
                                 {
-                                    c.Value = (object)number;
+                                    c.Value = number;
                                     if (valueType.Equals("consolidation"))
                                     {
-                                        c.Interior.Color = (object)consolidation;
+                                        c.Interior.Color = consolidation;
                                     }
                                 }
                                 c.NumberFormat = Manager.ConvertNumberFormat(format);
@@ -595,35 +593,35 @@ namespace DrateTra
                             else if (valueType.Equals("string"))
                             {
                                 string sp = (string)value["string"];
-                                if (createSlice) c.Value = (object)sp;
+                                if (createSlice) c.Value = sp;
                                 outputValue = sp;
                             }
                             else
                             {
-                                if (createSlice) c.Value = (object)"";
+                                if (createSlice) c.Value = "";
                             }
                             if (valueType.Equals("string") || valueType.Equals("consolidation") || valueType.Equals("number"))
                             {
                                 if (!createSlice)
                                 {
                                     string cubeGetter = "";
-                                    char replacementChar = '»';
-                                    for (int fyi = 0; fyi < elements.Count; fyi++)
+                                    char replacementChar = Workviews.Workview.ARROWS_DELIMITER;
+                                    for (int dimIndex = 0; dimIndex < elements.Count; dimIndex++)
                                     {
                                         cubeGetter += ",";
                                         bool found = false;
-                                        string dim = (string)dimnames[fyi];
+                                        string dim = (string)dimnames[dimIndex];
                                         if (external)
                                         {
-                                            JObject refX = (JObject)task["references"];
-                                            if (refX != null)
+                                            JObject references = (JObject)task["references"];
+                                            if (references != null)
                                             {
-                                                JArray refXX = (JArray)refX[ncName];
-                                                if (refXX != null)
+                                                JArray referencedDims = (JArray)references[ncName];
+                                                if (referencedDims != null)
                                                 {
-                                                    if (fyi >= 0 && fyi < refXX.Count)
+                                                    if (dimIndex >= 0 && dimIndex < referencedDims.Count)
                                                     {
-                                                        dim = (string)refXX[fyi];
+                                                        dim = (string)referencedDims[dimIndex];
                                                     }
                                                 }
                                             }
@@ -636,19 +634,19 @@ namespace DrateTra
                                             {
                                                 if (id.Equals(dim) && !dimensionsVisible[dim])
                                                 {
-                                                    int xxr = (int)column["position"];
-                                                    Element ele = new Element((string)elements[fyi]);
+                                                    int headerRow = (int)column["position"];
+                                                    Element ele = new Element((string)elements[dimIndex]);
                                                     if (!string.IsNullOrEmpty(ele.Hierarchy))
                                                     {
                                                         if (ele.Hierarchy.Equals("Default"))
                                                         {
                                                             if (useR1C1)
                                                             {
-                                                                cubeGetter += "R" + xxr + "C";
+                                                                cubeGetter += "R" + headerRow + "C";
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                                cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + headerRow;
                                                             }
                                                         }
                                                         else
@@ -656,11 +654,11 @@ namespace DrateTra
                                                             // Needs to be deconstructed into parts for r1c1 peice
                                                             if (useR1C1)
                                                             {
-                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&R" + xxr + "C";
+                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&R" + headerRow + "C";
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&" + Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                                cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&" + Utilities.GetExcelColumnName(firstColumnX) + "$" + headerRow;
                                                             }
                                                         }
                                                     }
@@ -668,11 +666,11 @@ namespace DrateTra
                                                     {
                                                         if (useR1C1)
                                                         {
-                                                            cubeGetter += "R" + xxr + "C";
+                                                            cubeGetter += "R" + headerRow + "C";
                                                         }
                                                         else
                                                         {
-                                                            cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + xxr;
+                                                            cubeGetter += Utilities.GetExcelColumnName(firstColumnX) + "$" + headerRow;
                                                         }
                                                     }
                                                     found = true;
@@ -689,19 +687,19 @@ namespace DrateTra
                                                 {
                                                     if (id.Equals(dim) && !dimensionsVisible[dim])
                                                     {
-                                                        int yyc = (int)rowObj["position"];
-                                                        Element ele = new Element((string)elements[fyi]);
+                                                        int headerColumn = (int)rowObj["position"];
+                                                        Element ele = new Element((string)elements[dimIndex]);
                                                         if (!string.IsNullOrEmpty(ele.Hierarchy))
                                                         {
                                                             if (ele.Hierarchy.Equals("Default"))
                                                             {
                                                                 if (useR1C1)
                                                                 {
-                                                                    cubeGetter += "RC" + (firstRowY - (firstRowY - yyc));
+                                                                    cubeGetter += "RC" + (firstRowY - (firstRowY - headerColumn));
                                                                 }
                                                                 else
                                                                 {
-                                                                    cubeGetter += "$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
+                                                                    cubeGetter += "$" + Utilities.GetExcelColumnName(headerColumn) + firstRowY;
                                                                 }
                                                             }
                                                             else
@@ -709,11 +707,11 @@ namespace DrateTra
                                                                 // Needs to be deconstructed into parts for r1c1 peice
                                                                 if (useR1C1)
                                                                 {
-                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&RC" + (firstRowY - (firstRowY - yyc));
+                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&RC" + (firstRowY - (firstRowY - headerColumn));
                                                                 }
                                                                 else
                                                                 {
-                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
+                                                                    cubeGetter += "\"" + ele.Hierarchy + Workviews.Workview.ARROWS_DELIMITER + "\"&$" + Utilities.GetExcelColumnName(headerColumn) + firstRowY;
                                                                 }
                                                             }
                                                         }
@@ -721,11 +719,11 @@ namespace DrateTra
                                                         {
                                                             if (useR1C1)
                                                             {
-                                                                cubeGetter += "RC" + (firstRowY - (firstRowY - yyc));
+                                                                cubeGetter += "RC" + (firstRowY - (firstRowY - headerColumn));
                                                             }
                                                             else
                                                             {
-                                                                cubeGetter += "$" + Utilities.GetExcelColumnName(yyc) + firstRowY;
+                                                                cubeGetter += "$" + Utilities.GetExcelColumnName(headerColumn) + firstRowY;
                                                             }
                                                         }
                                                         found = true;
@@ -759,17 +757,17 @@ namespace DrateTra
                                         }
                                         if (!found)
                                         {
-                                            string elv = (string)elements[fyi];
-                                            if (elv != null)
+                                            string elementName = (string)elements[dimIndex];
+                                            if (elementName != null)
                                             {
-                                                if (elv.Contains(replacementChar.ToString()))
+                                                if (elementName.Contains(replacementChar.ToString()))
                                                 {
-                                                    string[] elvy = elv.Split(replacementChar);
+                                                    string[] parts = elementName.Split(replacementChar);
                                                     // Use second part only
-                                                    elv = elvy[1];
+                                                    elementName = parts[1];
                                                 }
                                             }
-                                            cubeGetter += "\"" + elv?.Replace("\"", "\"\"") + "\"";
+                                            cubeGetter += "\"" + elementName?.Replace("\"", "\"\"") + "\"";
                                             found = false;
                                         }
                                     }
@@ -788,18 +786,18 @@ namespace DrateTra
                         else
                         {
                             c = (Excel.Range)worksheet.Cells[y, x];
-                            if (createSlice) c.Value = (object)"";
+                            if (createSlice) c.Value = "";
                         }
                     }
                 }
             }
             if (!createSlice)
             {
-                Excel.Range Cell = worksheet.Cells;
-                Excel.Range rg1 = Cell[firstRowY, firstColumnX] as Excel.Range;
-                Excel.Range rg2 = Cell[(firstRowY + rowsX.Count) - 1, (firstColumnX + columns.Count) - 1] as Excel.Range;
-                Excel.Range Rg = worksheet.get_Range(rg1, rg2);
-                Rg.FormulaR1C1 = formulas;
+                Excel.Range cells = worksheet.Cells;
+                Excel.Range topLeft = cells[firstRowY, firstColumnX] as Excel.Range;
+                Excel.Range bottomRight = cells[(firstRowY + rowsX.Count) - 1, (firstColumnX + columns.Count) - 1] as Excel.Range;
+                Excel.Range range = worksheet.get_Range(topLeft, bottomRight);
+                range.FormulaR1C1 = formulas;
             }
         }
 

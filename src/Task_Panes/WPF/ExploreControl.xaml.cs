@@ -213,10 +213,10 @@ namespace DrateTra.Task_Panes.WPF
                                     Name = "Cubes",
                                     Icon = (BitmapImage)FindResource("ImageCubes")
                                 };
-                                foreach (var modelCubesArray in cubesArray)
+                                foreach (var cubeToken in cubesArray)
                                 {
-                                    if (!(modelCubesArray is JObject modelCubesObj)) continue;
-                                    if (!modelCubesObj.TryGetValue("name", out var nameToken)) continue;
+                                    if (!(cubeToken is JObject cubeObj)) continue;
+                                    if (!cubeObj.TryGetValue("name", out var nameToken)) continue;
                                     var cubeName = (string)nameToken;
 
                                     var cubeItem = new ExplorerTreeViewItemViewModel()
@@ -225,7 +225,7 @@ namespace DrateTra.Task_Panes.WPF
                                         Icon = (BitmapImage)FindResource("ImageCube")
                                     };
 
-                                    if (modelCubesObj.TryGetValue("dimensions", out var dimToken) &&
+                                    if (cubeObj.TryGetValue("dimensions", out var dimToken) &&
                                         dimToken is JArray dimArray)
                                         foreach (var dimItem in dimArray)
                                         {
@@ -515,7 +515,7 @@ namespace DrateTra.Task_Panes.WPF
                                         var response =
                                             await Instance.ElrobexApi.Model.WorkviewExecuteReturnAsync(jobID, false,
                                                 instance.WorkviewService).ConfigureAwait(false);
-                                        if (!((Elrobex.API.Responses.IElrobexTaskResponse)response).Success) throw new Exception("Job does not exist");
+                                        if (!response.Success) throw new Exception("Job does not exist");
                                         switch (response.Job.Status)
                                         {
                                             case "aborted":
