@@ -208,9 +208,9 @@ namespace DrateTra
 						for (int j = 0; j < group.Functions.Length; ++j)
 						{
 							var function = group.Functions[j];
-							var eventHandler = new ToolStripMenuItem() { Text = function.GetTitleName, Tag = function, ToolTipText = function.Description };
-							eventHandler.Click += MenuItemClickHandler;
-							menuItems[j] = eventHandler;
+							var functionMenuItem = new ToolStripMenuItem() { Text = function.GetTitleName, Tag = function, ToolTipText = function.Description };
+							functionMenuItem.Click += MenuItemClickHandler;
+							menuItems[j] = functionMenuItem;
 							_functionMapping.Add(function.Code, function);
 						}
 						groupMenuItem.DropDownItems.AddRange(menuItems);
@@ -277,7 +277,7 @@ namespace DrateTra
 		private void InstructionAdd(SetInstruction instruction)
 		{
 			var blue = Color.FromArgb(255, 208, 236, 249);
-			var blue2 = Color.FromArgb(255, 188, 216, 229);
+			var blueHover = Color.FromArgb(255, 188, 216, 229);
 			var grey = Color.FromArgb(255, 243, 243, 243);
 			var action = instruction.Action;
 			var value = string.Empty;
@@ -310,8 +310,8 @@ namespace DrateTra
 			{
 				case "formula":
 					var item = sortableListing.ItemAdd(action, title, blue, true, new Image[] { Resources.close, Resources.pencil }, instruction);
-					item.SetButtonColors(0, Color.Transparent, blue2);
-					item.SetButtonColors(1, Color.Transparent, blue2);
+					item.SetButtonColors(0, Color.Transparent, blueHover);
+					item.SetButtonColors(1, Color.Transparent, blueHover);
 					break;
 				case "set":
 					var elements = instruction.Set;
@@ -343,11 +343,11 @@ namespace DrateTra
 					break;
 				case "style":
 					var itemStyle = sortableListing.ItemAdd(action, $"{title}: {value}", blue, true, new Image[] { Resources.close }, instruction);
-					itemStyle.SetButtonColors(0, Color.Transparent, blue2);
+					itemStyle.SetButtonColors(0, Color.Transparent, blueHover);
 					break;
 				default:
 					var itemDefault = sortableListing.ItemAdd(action, title, blue, true, new Image[] { Resources.close }, instruction);
-					itemDefault.SetButtonColors(0, Color.Transparent, blue2);
+					itemDefault.SetButtonColors(0, Color.Transparent, blueHover);
 					break;
 			}
 		}
@@ -686,7 +686,7 @@ namespace DrateTra
 						{
 							for (int i = 0; i < response.Elements.Length; i++)
 							{
-								text += hh(response.Elements[i].Level) + response.Elements[i].Name + "\n";
+								text += Indent(response.Elements[i].Level) + response.Elements[i].Name + "\n";
 							}
 						}
 
@@ -938,7 +938,7 @@ namespace DrateTra
 			Close();
 		}
 		
-		internal static string hh(int indentation)
+		internal static string Indent(int indentation)
 		{
 			string s = "";
 			for (int i = 0; i < indentation; i++)
