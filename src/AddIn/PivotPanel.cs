@@ -141,10 +141,10 @@ namespace DrateTra
 
         private void sortableListing_ItemMoveEnd(object sender, EventArgs e)
         {
-            var settingsEvent = (SortableListingItemMoveEndEventArgs)e;
-            if(settingsEvent.Index == 0)
+            var moveEvent = (SortableListingItemMoveEndEventArgs)e;
+            if(moveEvent.Index == 0)
             {
-                settingsEvent.Cancel = true;
+                moveEvent.Cancel = true;
                 return;
             }
             if (Utilities.CheckAndAlertEditMode()) return;
@@ -154,14 +154,14 @@ namespace DrateTra
 
         private async void sortableListing_ItemButtonClick(object sender, EventArgs e)
         {
-            var settingsEvent = (SortableListingButtonEventArgs)e;
+            var buttonEvent = (SortableListingButtonEventArgs)e;
             var editor = new FormSetEditor();
 
             editor.OnSave += UpdateWorkview;
             editor.OnShow += () =>
             {
-                var definition = settings.Definition.Dimensions.FirstOrDefault(x => x.Key == settingsEvent.Item.getCode()).Value;
-                editor.Update(settings, settingsEvent.Item.getCode(), settingsEvent.Item.getDisplayName(), _modelID, definition);
+                var definition = settings.Definition.Dimensions.FirstOrDefault(x => x.Key == buttonEvent.Item.getCode()).Value;
+                editor.Update(settings, buttonEvent.Item.getCode(), buttonEvent.Item.getDisplayName(), _modelID, definition);
             };
             editor.ShowDialog();
         }
@@ -192,9 +192,9 @@ namespace DrateTra
             var titles = new List<PositioningData>();
             var hidden = new List<PositioningData>();
             var dicTitle = new Dictionary<string, Title>();
-            foreach (var settingsEvent in settings.Definition.Titles)
+            foreach (var titleEntry in settings.Definition.Titles)
             {
-                dicTitle.Add(settingsEvent.Key, settingsEvent.Value);
+                dicTitle.Add(titleEntry.Key, titleEntry.Value);
             }
             foreach (var dimensionToken in (JArray)jsonToken["metadata"]["dimensions"])
             {
@@ -219,7 +219,7 @@ namespace DrateTra
                 }
             }
 
-            var mTitles = new OrderedDictionary<string, Title>();
+            var selectableTitles = new OrderedDictionary<string, Title>();
             foreach (var kp in sortableCategory)
             {
                 switch (kp.Key)
@@ -230,7 +230,7 @@ namespace DrateTra
                             titles.Add(title);
                             if (title.ID != null)
                             {
-                                mTitles.Add(title.ID, dicTitle[title.ID]);
+                                selectableTitles.Add(title.ID, dicTitle[title.ID]);
                                 settings.Definition.Dimensions[title.ID].Positioning = "titles";
                             }
                         }
@@ -270,19 +270,19 @@ namespace DrateTra
 
             foreach(PositioningData title in settings.Definition.Positioning.Titles)
             {
-                foreach (var settingsEvent in mTitles)
+                foreach (var titleEntry in selectableTitles)
                 {
-                    if (settingsEvent.Key == title.ID)
+                    if (titleEntry.Key == title.ID)
                     {
-                        settingsEvent.Value.Default = settingsEvent.Value.Elements.FirstOrDefault(x => x.Name == title.Element);
-                        if(settingsEvent.Value.Default == null && settingsEvent.Value.Elements.Count > 0)
-                            settingsEvent.Value.Default = settingsEvent.Value.Elements[0];
-                        if(string.IsNullOrEmpty(title.Element) && settingsEvent.Value.Default != null)
-                            title.Element = settingsEvent.Value.Default.Name;
+                        titleEntry.Value.Default = titleEntry.Value.Elements.FirstOrDefault(x => x.Name == title.Element);
+                        if(titleEntry.Value.Default == null && titleEntry.Value.Elements.Count > 0)
+                            titleEntry.Value.Default = titleEntry.Value.Elements[0];
+                        if(string.IsNullOrEmpty(title.Element) && titleEntry.Value.Default != null)
+                            title.Element = titleEntry.Value.Default.Name;
                     }
                 }
             }
-            settings.Definition.Titles = mTitles;
+            settings.Definition.Titles = selectableTitles;
 
             // Construct the Workview
 
@@ -301,8 +301,8 @@ namespace DrateTra
             }
 
 
-            var activeWorksheet = AddinModule.CurrentInstance.ExcelApp;
-            var worksheet = (Excel.Worksheet)activeWorksheet.ActiveSheet;
+            var excelApp = AddinModule.CurrentInstance.ExcelApp;
+            var worksheet = (Excel.Worksheet)excelApp.ActiveSheet;
 
             if(worksheet != null)
             {
