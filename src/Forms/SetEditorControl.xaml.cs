@@ -205,7 +205,7 @@ namespace DrateTra.Forms
                 return;
 
             Point pos = e.GetPosition(panel);
-            SetItem selectedState = null;
+            SetItem hoveredItem = null;
 
             foreach (var instruction in panel.Children.OfType<SetItem>())
             {
@@ -213,7 +213,7 @@ namespace DrateTra.Forms
                 Point instructionBottomPos = instruction.TranslatePoint(new Point(0, instruction.RenderSize.Height), panel);
 
                 if (pos.Y >= instructionTopPos.Y && pos.Y <= instructionBottomPos.Y)
-                    selectedState = instruction;
+                    hoveredItem = instruction;
                 else
                 {
                     instruction.DisableAboveLine();
@@ -221,22 +221,22 @@ namespace DrateTra.Forms
                 }
             }
 
-            if (selectedState == null) return;
+            if (hoveredItem == null) return;
 
-            Point selectedStateTopPos = selectedState.TranslatePoint(new Point(0, 0), panel);
-            Point selectedStateBottomPos = selectedState.TranslatePoint(new Point(0, selectedState.RenderSize.Height), panel);
+            Point hoveredItemTopPos = hoveredItem.TranslatePoint(new Point(0, 0), panel);
+            Point hoveredItemBottomPos = hoveredItem.TranslatePoint(new Point(0, hoveredItem.RenderSize.Height), panel);
 
-            var position = (selectedStateTopPos.Y + selectedStateBottomPos.Y) / 2; //Get the instruction item midpoint
+            var position = (hoveredItemTopPos.Y + hoveredItemBottomPos.Y) / 2; //Get the instruction item midpoint
 
             if (pos.Y < position) //Should we insert above the item or lower?
             {
-                selectedState.EnableAboveLine();
-                selectedState.DisableBelowLine();
+                hoveredItem.EnableAboveLine();
+                hoveredItem.DisableBelowLine();
             }
             else
             {
-                selectedState.DisableAboveLine();
-                selectedState.EnableBelowLine();
+                hoveredItem.DisableAboveLine();
+                hoveredItem.EnableBelowLine();
             }
         }
         
