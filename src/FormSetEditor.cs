@@ -648,7 +648,7 @@ namespace DrateTra
 
 		private void buttonSave_Click(object sender, EventArgs e)
 		{
-			var instructionList = new SetInstruction[(int)sortableListing.ItemCount()];
+			var instructionList = new SetInstruction[sortableListing.ItemCount()];
 			for (int i = 0; i < sortableListing.ItemCount(); i++)
 			{
 				instructionList[i] = (SetInstruction)sortableListing.Items[i].Tag;
@@ -731,7 +731,7 @@ namespace DrateTra
 				instruction.Action = System.Net.WebUtility.UrlDecode(instruction.Action.Replace("+", "%2B"));
 				var originalAction = index >= 0 ? instruction.Action.Substring(0, index) : instruction.Action;
 				var argument = index >= 0 ? instruction.Action.Substring(index + 1) : "";
-				var frm = FormFormulaEditor.Open(true, argument, (formula) =>
+				FormFormulaEditor.Open(true, argument, (formula) =>
 				{
 					instruction.Action = originalAction + ":" + System.Net.WebUtility.UrlEncode(formula).Replace("+", "%20");
 				});

@@ -368,8 +368,7 @@ namespace DrateTra
                         {
                             frmWaiting.SetText($"Requesting Workview ({workview.Name})", "Executing Workview...");
 
-                            var executeID = await workview.ExecuteExAsync("model.service").ConfigureAwait(false);
-                            jobID = executeID;
+                            jobID = await workview.ExecuteExAsync("model.service").ConfigureAwait(false);
                             if (string.IsNullOrEmpty(jobID)) throw new Exception("JobID is null");
 
                             if (DateTime.UtcNow >= settings.Time.AddMinutes(5))
@@ -427,7 +426,7 @@ namespace DrateTra
                         frmWaiting.SetText($"Requesting Workview ({workview.Name})", "Cancelling...");
                         if (String.IsNullOrEmpty(jobID) == false)
                         {
-                            var cancelToken = await Instance.ElrobexApi.Model.WorkviewExecuteReturnAsync(jobID, true, instance.WorkviewService).ConfigureAwait(false);
+                            await Instance.ElrobexApi.Model.WorkviewExecuteReturnAsync(jobID, true, instance.WorkviewService).ConfigureAwait(false);
                         }
                     }
                     catch (Exception ex)
