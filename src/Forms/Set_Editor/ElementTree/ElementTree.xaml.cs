@@ -159,9 +159,8 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
                     e.Handled = true;
                     var mousePos = Mouse.GetPosition(TreeListView);
                     var hitResult = TreeListView.InputHitTest(mousePos);
-                    var element = hitResult as IInputElement;
 
-                    if (element is UIElement uiElement)
+                    if (hitResult is UIElement uiElement)
                     {
                         var targetElement = FindParentListViewItemOrToggleButton(uiElement);
 
@@ -308,9 +307,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
 
         public void CopyNodeToClipboard(RawDataItem node)
         {
-            int depth = 0;
-            string indentedText = new string('\t', depth) + node.Name;
-            Clipboard.SetText(indentedText);
+            Clipboard.SetText(node.Name);
         }
 
         public void CopyNodeAndChildrenToClipboard(RawDataItem parentNode)
@@ -395,8 +392,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
 
         private void CopyNode_Click(object sender, RoutedEventArgs e)
         {
-            var menuItem = sender as System.Windows.Controls.MenuItem;
-            var node = GetClickedNode(menuItem);
+            var node = GetClickedNode(sender);
             if (node != null)
             {
                 CopyNodeToClipboard(node.Item);
@@ -405,8 +401,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
 
         private void CopyNodeAndChildren_Click(object sender, RoutedEventArgs e)
         {
-            var menuItem = sender as MenuItem;
-            var node = GetClickedNode(menuItem);
+            var node = GetClickedNode(sender);
             if (node != null)
             {
                 CopyNodeAndChildrenToClipboard(node.Item);
@@ -415,8 +410,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
 
         private void CopyExpandedNodes_Click(object sender, RoutedEventArgs e)
         {
-            var menuItem = sender as MenuItem;
-            var node = GetClickedNode(menuItem);
+            var node = GetClickedNode(sender);
             if (node != null)
             {
                 CopyNodeAndExpandedChildrenToClipboard(node.Item);
@@ -425,8 +419,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
 
         private void ExpandAllChildren_Click(object sender, RoutedEventArgs e)
         {
-            var menuItem = sender as MenuItem;
-            var node = GetClickedNode(menuItem);
+            var node = GetClickedNode(sender);
             if (node != null)
             {
                 ExpandAllChildren(node);
@@ -454,8 +447,7 @@ namespace DrateTra.Forms.Set_Editor.ElementTree
 
         private void UnexpandAllChildren_Click(object sender, RoutedEventArgs e)
         {
-            var menuItem = sender as MenuItem;
-            var node = GetClickedNode(menuItem);
+            var node = GetClickedNode(sender);
             if (node != null)
             {
                 UnexpandAllChildren(node);
