@@ -328,7 +328,7 @@ namespace DrateTra
 						var name = element.Name;
 						sb.Append("[");
 						sb.Append(hierarchy);
-						sb.Append("»");
+						sb.Append(Workviews.Workview.ARROWS_DELIMITER);
 						sb.Append(name);
 						sb.Append("]");
 					}
