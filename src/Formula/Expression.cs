@@ -44,14 +44,14 @@ namespace DrateTra.Formula {
                 bool inSquare = false;
                 bool inString = false;
                 char chr = '\0';
-                char possOperator = '\0';
+                char depth = '\0';
                 char currentParenthesis = '\0';
-                int start = 0, deterableEnd = 0, i = 0, line = 0;
+                int start = 0, end = 0, i = 0, line = 0;
                 string lilCode = "";
                 char[] chrs = (minicode).ToCharArray();
-                for (int czz = 0; czz < chrs.Length; czz++) {
-                    deterableEnd = czz;
-                    chr = chrs[czz];
+                for (int pos = 0; pos < chrs.Length; pos++) {
+                    end = pos;
+                    chr = chrs[pos];
                     switch (chr) {
                         case '\n':
                             line++;
@@ -72,8 +72,8 @@ namespace DrateTra.Formula {
                         case '~':
                         case '\u2264':
                         case '\u2265':
-                            if (possOperator == '\0' && !inSquare && !inString) {
-                                lilCode = minicode.Substring(start, deterableEnd - start).ToString();
+                            if (depth == '\0' && !inSquare && !inString) {
+                                lilCode = minicode.Substring(start, end - start).ToString();
                                 if (lilCode.Equals("")) {
                                     if (chr != '-' && chr != '+') {
                                         throw new Exception("Invalid argument before or after an operator \"" + chr.ToString() + "\".");
@@ -87,28 +87,28 @@ namespace DrateTra.Formula {
                                     operators = "";
                                 }
 
-                                this.operators += minicode.Substring(czz, 1);
-                                start = czz + 1;
+                                this.operators += minicode.Substring(pos, 1);
+                                start = pos + 1;
                                 line = 0;
                             }
                             break;
 
                         case ')':
-                            possOperator--;
+                            depth--;
                             currentParenthesis--;
                             break;
 
                         case '(':
-                            possOperator++;
+                            depth++;
                             currentParenthesis++;
                             break;
 
                         case ']':
-                            possOperator--;
+                            depth--;
                             break;
 
                         case '[':
-                            possOperator++;
+                            depth++;
                             break;
                         case '\'':
                             if (!inString) {
@@ -121,12 +121,12 @@ namespace DrateTra.Formula {
                     }
                 }
                 if (operators != null && arguments.Count > 0) {
-                    lilCode = minicode.Substring(start, deterableEnd + 1 - start).ToString();
+                    lilCode = minicode.Substring(start, end + 1 - start).ToString();
                     arguments.Add(new Expression(lilCode, this));
                 } else {
                     string span = "";
                     if (i < minicode.Length) {
-                        span = minicode.Substring(start, deterableEnd + 1).Trim();
+                        span = minicode.Substring(start, end + 1).Trim();
                     }
                     
                     if (span.Trim() == "") {
@@ -235,45 +235,45 @@ namespace DrateTra.Formula {
             bool inSquare = false;
             bool inString = false;
             char c = '\0';
-            char possOperator = '\0';
+            char depth = '\0';
             char currentParenthesis = '\0';
-            int start = 0, i = 0, deterableEnd = 0, line = 0;
+            int start = 0, i = 0, end = 0, line = 0;
             string lilCode = "";
             char[] chrs = minicode.ToCharArray();
-            for (int czz = 0; czz < chrs.Length; czz++) {
+            for (int pos = 0; pos < chrs.Length; pos++) {
                 
-                deterableEnd = czz;
-                c = chrs[czz];
+                end = pos;
+                c = chrs[pos];
                 switch (c) {
                     case '\n':
                         line++;
                         break;
 
                     case ',':
-                        if (possOperator == '\0' && !inSquare && !inString) {
+                        if (depth == '\0' && !inSquare && !inString) {
                             i = this.constFunction.Length + start  + 1;
-                            lilCode = minicode.Substring(start, deterableEnd - start).ToString();
+                            lilCode = minicode.Substring(start, end - start).ToString();
                             result.Add(new Expression(lilCode, this));
-                            start = czz + 1;
+                            start = pos + 1;
                             line = 0;
                         }
                         break;
 
                     case ')':
-                        possOperator--;
+                        depth--;
                         currentParenthesis--;
                         break;
 
                     case '(':
-                        possOperator++;
+                        depth++;
                         currentParenthesis++;
                         break;
 
                     case ']':
-                        possOperator--;
+                        depth--;
                         break;
                     case '[':
-                        possOperator++;
+                        depth++;
                         break;
                     case '\'':
                         if (!inString) {
@@ -287,7 +287,7 @@ namespace DrateTra.Formula {
             }
 
             if(!minicode.Equals("")) {
-                lilCode = minicode.Substring(start, deterableEnd + 1 - start).ToString();
+                lilCode = minicode.Substring(start, end + 1 - start).ToString();
                 i = this.constFunction.Length + start + 1;
                 result.Add(new Expression(lilCode, this));
             }

@@ -73,7 +73,7 @@ namespace DrateTra.Utility
             }
             PromptResults(count);
         }
-            public static void StripWorksheet(Excel.Worksheet worksheet, bool promtMessage = true)
+            public static void StripWorksheet(Excel.Worksheet worksheet, bool promptMessage = true)
             {
                 isStripping = true;
                 worksheet.Application.ScreenUpdating = false;
@@ -111,7 +111,7 @@ namespace DrateTra.Utility
                 }
 
                 RemoveFromLive(worksheet);
-                if (promtMessage) PromptResults(count);
+                if (promptMessage) PromptResults(count);
             }
 
             private static void RemoveFromLive(Excel.Worksheet worksheet)
