@@ -48,7 +48,7 @@ namespace DrateTra.Formula {
                 char currentParenthesis = '\0';
                 int start = 0, end = 0, i = 0, line = 0;
                 string lilCode = "";
-                char[] chrs = (minicode).ToCharArray();
+                char[] chrs = minicode.ToCharArray();
                 for (int pos = 0; pos < chrs.Length; pos++) {
                     end = pos;
                     chr = chrs[pos];
@@ -73,7 +73,7 @@ namespace DrateTra.Formula {
                         case '\u2264':
                         case '\u2265':
                             if (depth == '\0' && !inSquare && !inString) {
-                                lilCode = minicode.Substring(start, end - start).ToString();
+                                lilCode = minicode.Substring(start, end - start);
                                 if (lilCode.Equals("")) {
                                     if (chr != '-' && chr != '+') {
                                         throw new Exception("Invalid argument before or after an operator \"" + chr.ToString() + "\".");
@@ -121,7 +121,7 @@ namespace DrateTra.Formula {
                     }
                 }
                 if (operators != null && arguments.Count > 0) {
-                    lilCode = minicode.Substring(start, end + 1 - start).ToString();
+                    lilCode = minicode.Substring(start, end + 1 - start);
                     arguments.Add(new Expression(lilCode, this));
                 } else {
                     string span = "";
@@ -131,7 +131,7 @@ namespace DrateTra.Formula {
                     
                     if (span.Trim() == "") {
                         this.constNumber = 0;
-                    } else if (span.IndexOf("(") == -1 && span.IndexOf("[") == -1 && span.IndexOf("'") == -1 && span.IndexOf("\"") == -1 && span.IndexOf("\"") == -1) {
+                    } else if (span.IndexOf("(") == -1 && span.IndexOf("[") == -1 && span.IndexOf("'") == -1 && span.IndexOf("\"") == -1) {
                         if (Expression.IsNumeric(span) == false || !double.TryParse(span, NumberStyles.Float, CultureInfo.InvariantCulture, out this.constNumber))
                             constRange = span;
                     } else if (span.StartsWith("(") && span.EndsWith(")")) {
@@ -141,7 +141,6 @@ namespace DrateTra.Formula {
                     } else if ((span.StartsWith("'") && span.EndsWith("'")) || (span.StartsWith("\"") && span.EndsWith("\""))) {
                         this.constString = span.Substring(1, span.Length - 2);
                     } else if (span.IndexOf("(") != -1 && span.EndsWith(")")) {
-                        this.constExpression = span;
                         this.constExpression = span.Substring(0, span.Length - 1);
                         span = this.constExpression.Substring( this.constExpression.IndexOf("(") + 1, this.constExpression.Length - 1 - this.constExpression.IndexOf("(") );
                         this.constFunction = this.constExpression.Substring(0, this.constExpression.IndexOf("(")).ToLower().Trim();
@@ -252,7 +251,7 @@ namespace DrateTra.Formula {
                     case ',':
                         if (depth == '\0' && !inSquare && !inString) {
                             i = this.constFunction.Length + start  + 1;
-                            lilCode = minicode.Substring(start, end - start).ToString();
+                            lilCode = minicode.Substring(start, end - start);
                             result.Add(new Expression(lilCode, this));
                             start = pos + 1;
                             line = 0;
@@ -287,7 +286,7 @@ namespace DrateTra.Formula {
             }
 
             if(!minicode.Equals("")) {
-                lilCode = minicode.Substring(start, end + 1 - start).ToString();
+                lilCode = minicode.Substring(start, end + 1 - start);
                 i = this.constFunction.Length + start + 1;
                 result.Add(new Expression(lilCode, this));
             }
@@ -341,7 +340,7 @@ namespace DrateTra.Formula {
                             return result is double || result is bool ? result + "" : (string)result;
                         }
 
-                    } catch (Exception ex) {
+                    } catch (Exception) {
                         return "*IN_ERROR";
                     }
                 } else {
@@ -421,14 +420,14 @@ namespace DrateTra.Formula {
         /// Gets the function
         /// </summary>
         internal string GetFunction() {
-            return (string)this.constFunction;
+            return this.constFunction;
         }
 
         /// <summary>
         /// Gets the arguments
         /// </summary>
         internal List<Expression> GetArguments() {
-            return (List<Expression>)this.arguments;
+            return this.arguments;
         }
     }
 }

@@ -250,7 +250,7 @@ namespace DrateTra.Utility
                                         }
                                         else //nothing changed?
                                         {
-                                            arry[rr, a] = ("=" + fstring);
+                                            arry[rr, a] = "=" + fstring;
                                         }
 
                                     }
@@ -308,7 +308,7 @@ namespace DrateTra.Utility
                     string expression = exp.GetExpression();
                     if (expression.Length < 250)
                     {
-                        result = app.Evaluate(exp.GetExpression());
+                        result = app.Evaluate(expression);
                     }
                     else
                     {
@@ -365,7 +365,7 @@ namespace DrateTra.Utility
                     {
                         if (a > 0)
                         {
-                            string s = ops[a - 1].ToString() ?? "";
+                            string s = ops[a - 1].ToString();
                             if (s.Equals("≥"))
                             {
                                 s = ">=";
