@@ -73,7 +73,7 @@ namespace DrateTra.Utility
             }
             PromptResults(count);
         }
-            public static void StripWorksheet(Excel.Worksheet worksheet, bool promtMessage = true)
+            public static void StripWorksheet(Excel.Worksheet worksheet, bool promptMessage = true)
             {
                 isStripping = true;
                 worksheet.Application.ScreenUpdating = false;
@@ -111,7 +111,7 @@ namespace DrateTra.Utility
                 }
 
                 RemoveFromLive(worksheet);
-                if (promtMessage) PromptResults(count);
+                if (promptMessage) PromptResults(count);
             }
 
             private static void RemoveFromLive(Excel.Worksheet worksheet)
@@ -250,7 +250,7 @@ namespace DrateTra.Utility
                                         }
                                         else //nothing changed?
                                         {
-                                            arry[rr, a] = ("=" + fstring);
+                                            arry[rr, a] = "=" + fstring;
                                         }
 
                                     }
@@ -308,7 +308,7 @@ namespace DrateTra.Utility
                     string expression = exp.GetExpression();
                     if (expression.Length < 250)
                     {
-                        result = app.Evaluate(exp.GetExpression());
+                        result = app.Evaluate(expression);
                     }
                     else
                     {
@@ -365,7 +365,7 @@ namespace DrateTra.Utility
                     {
                         if (a > 0)
                         {
-                            string s = ops[a - 1].ToString() ?? "";
+                            string s = ops[a - 1].ToString();
                             if (s.Equals("≥"))
                             {
                                 s = ">=";
