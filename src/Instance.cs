@@ -186,13 +186,13 @@ namespace DrateTra
 					return true;
 				}
 
-				LoginResponse loginTask = await s_elrobexApi.Server.LoginAsync(username, password, null).ConfigureAwait(false);
-				if (loginTask.Message == "The session is already established.")
+				LoginResponse loginResponse = await s_elrobexApi.Server.LoginAsync(username, password, null).ConfigureAwait(false);
+				if (loginResponse.Message == "The session is already established.")
 				{
 					invoker.InvokeWhenRequired(form => _isAuthed = true);
 					return true;
 				}
-				else if (loginTask.TFA == 1)
+				else if (loginResponse.TFA == 1)
 				{
 					string code = "";
 					invoker.InvokeWhenRequired(form =>
@@ -205,12 +205,12 @@ namespace DrateTra
 
 					if (code != null && code.Length == 6)
 					{
-						loginTask = await s_elrobexApi.Server.LoginAsync(username, password, code).ConfigureAwait(false);
+						loginResponse = await s_elrobexApi.Server.LoginAsync(username, password, code).ConfigureAwait(false);
 
-						if (loginTask.Success)
+						if (loginResponse.Success)
 						{
 							invoker.InvokeWhenRequired(form => {
-								SetRole(loginTask.Role);
+								SetRole(loginResponse.Role);
 								_isAuthed = true;
 							});
 							return true;
@@ -227,10 +227,10 @@ namespace DrateTra
 				}
 				else
 				{
-					if (loginTask.Success)
+					if (loginResponse.Success)
 					{
 						invoker.InvokeWhenRequired(form => {
-							SetRole(loginTask.Role);
+							SetRole(loginResponse.Role);
 							_isAuthed = true;
 						});
 						return true;
@@ -271,13 +271,13 @@ namespace DrateTra
 					return true;
 				}
 
-				LoginResponse loginTask = s_elrobexApi.Server.LoginAsync(username, password, null).Result;
-				if (loginTask.Message == "The session is already established.")
+				LoginResponse loginResponse = s_elrobexApi.Server.LoginAsync(username, password, null).Result;
+				if (loginResponse.Message == "The session is already established.")
 				{
 					_isAuthed = true;
 					return true;
 				}
-				else if (loginTask.TFA == 1)
+				else if (loginResponse.TFA == 1)
 				{
 					string code = "";
 					using (InputBox inputBox = new InputBox("Enter Two Factor Authentication Code", "ELROBEX Instance Authentication", "", 6, "lock"))
@@ -287,11 +287,11 @@ namespace DrateTra
 
 					if (code != null && code.Length == 6)
 					{
-						loginTask = s_elrobexApi.Server.LoginAsync(username, password, code).Result;
+						loginResponse = s_elrobexApi.Server.LoginAsync(username, password, code).Result;
 
-						if (loginTask.Success)
+						if (loginResponse.Success)
 						{
-							SetRole(loginTask.Role);
+							SetRole(loginResponse.Role);
 							_isAuthed = true;
 							return true;
 						}
@@ -304,9 +304,9 @@ namespace DrateTra
 				}
 				else
 				{
-					if (loginTask.Success)
+					if (loginResponse.Success)
 					{
-						SetRole(loginTask.Role);
+						SetRole(loginResponse.Role);
 						_isAuthed = true;
 						return true;
 					}
